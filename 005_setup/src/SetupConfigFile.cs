@@ -98,7 +98,7 @@ namespace setup
                bResult = true;
 
                // parse
-               XmlNode nodeAddIn = Utility.FindNode(doc.ChildNodes[0].ChildNodes, "AddInInfo");
+               XmlNode nodeAddIn = Utility.FindNode(doc.DocumentElement.ChildNodes, "AddInInfo");
                if (nodeAddIn != null)
                {
                   arrAddInInfo = addInSetup.ParseAddInXmlDoc(nodeAddIn, strErrorPrefix);
@@ -115,7 +115,7 @@ namespace setup
 
                // The toolbox section is parsed even if the add-in section failed; only the
                // visualizer and wizard sections are skipped after an earlier failure.
-               XmlNode nodeToolbox = Utility.FindNode(doc.ChildNodes[0].ChildNodes, "ToolboxInfo");
+               XmlNode nodeToolbox = Utility.FindNode(doc.DocumentElement.ChildNodes, "ToolboxInfo");
                if (nodeToolbox != null)
                {
                   arrToolboxInfo = tbSetup.ParseToolboxXmlDoc(nodeToolbox, strErrorPrefix);
@@ -134,7 +134,7 @@ namespace setup
                // in the lists.
                if (bResult)
                {
-                  XmlNode nodeVis = Utility.FindNode(doc.ChildNodes[0].ChildNodes, "VisualizerInfo");
+                  XmlNode nodeVis = Utility.FindNode(doc.DocumentElement.ChildNodes, "VisualizerInfo");
                   if (nodeVis != null)
                   {
                      arrVisualizerInfo = visSetup.ParseVisualizerXmlDoc(nodeVis, strErrorPrefix);
@@ -152,7 +152,7 @@ namespace setup
 
                if (bResult)
                {
-                  XmlNode nodeWiz = Utility.FindNode(doc.ChildNodes[0].ChildNodes, "WizardInfo");
+                  XmlNode nodeWiz = Utility.FindNode(doc.DocumentElement.ChildNodes, "WizardInfo");
                   if (nodeWiz != null)
                   {
                      arrWizardInfo = wizSetup.ParseWizardXmlDoc(nodeWiz, strErrorPrefix);

@@ -436,6 +436,10 @@ namespace setup
             string strInstallerPath = System.IO.Path.Combine( GetVStudioBasePath( eVersion ), 
                                                               "Common7\\IDE\\VSIXInstaller.exe" );
             iResult = Execute( strInstallerPath, strArg );
+            // A Unix exit status keeps 8 bits: give back VSIXInstaller's 1001 and 2003.
+            foreach ( int iCode in new int[] { 1001, 2003 } )
+                if ( iResult == ( iCode & 0xFF ) )
+                    iResult = iCode;
 
             return ( iResult );
         }

@@ -49,7 +49,7 @@ namespace setup
         private string GetContentTypeFromExt(string strExt)
         {
             string strRet;
-            string strKeyName = ("HKEY_CLASSES_ROOT\\" + strExt).ToLower();
+            string strKeyName = "HKEY_CLASSES_ROOT\\" + strExt.ToLower();
             strRet = Microsoft.Win32.Registry.GetValue(strKeyName, "Content Type", null) as string;
             if (strRet == null)
             {
@@ -64,7 +64,7 @@ namespace setup
             string strExt = Path.GetExtension(strFileRelName);
             string strCT = GetContentTypeFromExt(strExt);
             // Create the part corresponding to the file
-            u = PackUriHelper.CreatePartUri(new Uri(".\\" + strFileRelName, UriKind.Relative));
+            u = PackUriHelper.CreatePartUri(new Uri(strFileRelName, UriKind.Relative));
             // An existing part with the same URI is replaced rather than making CreatePart throw.
             if (m_package.PartExists(u))
             {
