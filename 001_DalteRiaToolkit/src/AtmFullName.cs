@@ -239,7 +239,7 @@ namespace DalteRia.Toolkit
             #endregion
 
             #region GetProperties
-            public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext ctx, object val, Attribute[] attributes)
+            public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext ctx, object val, System.Attribute[] attributes)
             {
 
                 PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(typeof(AtmFullName),

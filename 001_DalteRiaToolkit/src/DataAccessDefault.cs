@@ -1,7 +1,6 @@
 namespace DalteRia.Toolkit
 {
     using DalteRia;
-    using Util = DalteRia.Toolkit.Util;
 
     /// <summary>
     /// Default load and save: builds the SQL commands if needed, then commits the connection on

@@ -2,7 +2,6 @@ namespace DalteRia.Toolkit
 {
     using System;
     using DalteRia;
-    using Util = DalteRia.Toolkit.Util;
 
     /// <summary>
     /// Before a rowset tree is saved, re-reads the update date stamp of each modified line under a

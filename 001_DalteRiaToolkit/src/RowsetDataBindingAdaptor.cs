@@ -942,7 +942,7 @@ namespace DalteRia.Toolkit
 		{
 			private FieldDef m_fldDef;
 
-			public FieldDefPropDesc(FieldDef fldDef) : base(fldDef.Name, new Attribute[]{})
+			public FieldDefPropDesc(FieldDef fldDef) : base(fldDef.Name, new System.Attribute[]{})
 			{
 				m_fldDef = fldDef;
 			}

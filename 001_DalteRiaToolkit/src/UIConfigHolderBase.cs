@@ -255,7 +255,7 @@ namespace DalteRia.Toolkit
          }
          strProduct = ValidatePath(strProduct);
 
-         Version ver = assemblyExe.GetName().Version;
+         System.Version ver = assemblyExe.GetName().Version;
          strVersion = string.Format("{0}.{1}.{2}.{3}", ver.Major, ver.Minor, ver.Build, ver.Revision);
 
          // A base name with no dot gets ".cfg": "layout" gives "layout.cfg", while "layout.xml"

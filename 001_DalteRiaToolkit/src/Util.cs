@@ -764,7 +764,7 @@ namespace DalteRia.Toolkit
             do
             {
                 int iLen;
-                iPos = StringUtility.StrFindKeyword(strSQLClause, iPos, out iLen, ":", StringUtility.SearchTypeE.ANY_PART);
+                iPos = StringUtility.StrFindKeyword(strSQLClause, iPos, out iLen, ":", StringUtility.SearchTypeE.SK_NONE);
                 if (iPos == -1)
                     break;
 
@@ -834,7 +834,7 @@ namespace DalteRia.Toolkit
             if (!rsTreeDef.IsSqlCommandBuilt)
             {
                 int iResult = rsTreeDef.BuildSqlCommand(true);
-                if (iResult != ErrorCode.RC_NO_ERROR)
+                if (iResult != (int)ErrorCode.RC_NO_ERROR)
                     throw new System.ArgumentException("rsTreeDef - Cannot build SQL commands for this RowsetTreeDef: " + iResult);
             }
         }

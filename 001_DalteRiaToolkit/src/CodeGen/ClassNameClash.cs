@@ -14,7 +14,7 @@ namespace DalteRia.Toolkit.CodeGen
         public enum ClashObjectType 
         { 
             Unknown, BaseField, BaseProperty, BaseMethod, BaseCtor, BaseEvent, 
-            RowsetTree, Rowset, Field, InnerType, NestedType, Language 
+            RowsetTree, Rowset, Field, InnerType, NestedType, Language, Class, Interface
         };
         public Type Type { get; private set; }
         public CodeDomProvider CodeDomProvider { get; private set; }

@@ -697,7 +697,7 @@ namespace DalteRia.Toolkit.CodeGen {
     protected virtual bool IsAnonymousObject(object obj) {
       return (
         obj != null
-        && Attribute.IsDefined(obj.GetType(), typeof(CompilerGeneratedAttribute), false)
+        && System.Attribute.IsDefined(obj.GetType(), typeof(CompilerGeneratedAttribute), false)
         && obj.GetType().IsGenericType
         && obj.GetType().Name.Contains("AnonymousType")
         && (obj.GetType().Name.StartsWith("<>")
