@@ -701,7 +701,7 @@ internal partial class Module1
 
     internal static unsafe void DNetForceResDispDllLoadv()
     {
-        RDCloseRepPPF(0);
+        RDCloseResDispF(0);
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ unsafe delegate Int32 PDNETMBOXREDIRECTB(Int32 iUniqueId,
 /// Static fields keep the callback delegates reachable. A delegate handed to native code must stay
 /// referenced for as long as native code can call it, or it may be collected.
 /// </summary>
-sealed class SDCallback
+sealed partial class SDCallback
 {
     unsafe static public void DNetForceGCV(void* p0, void* p1)
     {
