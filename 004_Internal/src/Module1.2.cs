@@ -83,9 +83,9 @@ internal partial class Module1
 
     /// <summary>
     /// Creates an application from a connection profile: the resource set given, else the
-    /// connection resource found from typeRes (DNetGetResSetP). A language other than Default
-    /// replaces the profile's. appOld is kept when it is already that session. Null when there is
-    /// no profile.
+    /// connection resource found from typeRes (DNetGetResSetP), else the program's configuration
+    /// (vx). A language other than Default replaces the profile's. appOld is kept when it is already
+    /// that session. Null when the profile names no system or program.
     /// </summary>
     internal static global::DalteRia.Application wb(Type typeRes, IServiceProvider sp, ResourceSet rs, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDesign, global::DalteRia.LanguageCode eLanguage, global::DalteRia.Application appOld, global::DalteRia.ProgStartingEventHandler delProgStarting)
     {
@@ -93,22 +93,22 @@ internal partial class Module1
         {
             rs = DNetGetResSetP(typeRes);
         }
-        if (rs == null)
+
+        string strPrgName = ProfileValue(rs, "PrgName");
+        string strSysName = ProfileValue(rs, "SysName");
+        string strConnectName = ProfileValue(rs, "ConnName");
+        string strUserName = ProfileValue(rs, "UserName");
+        string strPassword = ProfileValue(rs, "Pwd");
+        string strLanguage = ProfileValue(rs, "Language");
+        string strDataConnectName = ProfileValue(rs, "DataConnName");
+
+        if (string.IsNullOrEmpty(strSysName) || string.IsNullOrEmpty(strPrgName))
         {
             return null;
         }
-
-        string strPrgName = rs.GetString("PrgName", true);
-        string strSysName = rs.GetString("SysName", true);
-        string strConnectName = rs.GetString("ConnName", true);
-        string strUserName = rs.GetString("UserName", true);
-        string strPassword = rs.GetString("Pwd", true);
-        string strLanguage = rs.GetString("Language", true);
-        string strDataConnectName = rs.GetString("DataConnName", true);
-
         if (eLanguage == global::DalteRia.LanguageCode.Default && !string.IsNullOrEmpty(strLanguage))
         {
-            eLanguage = (global::DalteRia.LanguageCode)int.Parse(strLanguage);
+            eLanguage = (global::DalteRia.LanguageCode)Enum.Parse(typeof(global::DalteRia.LanguageCode), strLanguage);
         }
 
         if (appOld != null && appOld.IsProgramStarted() &&
@@ -120,6 +120,11 @@ internal partial class Module1
 
         bool bNew;
         return new global::DalteRia.Application(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage, 0, 0, 0, out bNew, delProgStarting);
+    }
+
+    static string ProfileValue(ResourceSet rs, string strName)
+    {
+        return rs != null ? rs.GetString(strName, true) : vx(strName);
     }
 
     /// <summary>

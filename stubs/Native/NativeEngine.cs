@@ -22,7 +22,8 @@ internal partial class Module1
     const int ErrInCall = 5;
 
     static bool s_bLibStarted;
-    /// <summary>Engine calls in progress: the threading mode cannot change meanwhile.</summary>
+    /// <summary>Engine calls in progress on this thread: the threading mode cannot change meanwhile.</summary>
+    [ThreadStatic]
     static int s_iCallDepth;
     static ThreadingMode s_eThreadingMode = ThreadingMode.SingleThreaded;
     static bool s_bFreezeDesigner;
