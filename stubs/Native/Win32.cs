@@ -5,7 +5,6 @@
 // CallWindowProcA, but Mono never sends a control's own messages to it.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -122,9 +121,11 @@ internal partial class Module1
                 }
                 break;
             case WM_SETFONT:
-                if (wParam != 0)
+                // Mono's Font.FromHfont does not take back the handles of Font.ToHfont; the field
+                // helper sends the font of the field, the control's parent.
+                if (wParam != 0 && ctl.Parent != null)
                 {
-                    ctl.Font = Font.FromHfont((IntPtr)(long)wParam);
+                    ctl.Font = ctl.Parent.Font;
                 }
                 break;
             case EM_SETSEL:

@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using DalteRia;
+using Xunit;
+
+namespace DalteRia.Tests
+{
+    /// <summary>
+    /// Job 5: DalteRiaField on a form, with DalteRiaFieldHelper building the control of the field's
+    /// type through the native engine, and the control's notifications coming back as the field's
+    /// value and events.
+    /// </summary>
+    [Collection("Runtime")]
+    public class RuntimeFieldTests : IDisposable
+    {
+        public void Dispose()
+        {
+            Application.CloseAll(0);
+        }
+
+        [Fact]
+        public void ComboFieldTakesItsValueAndRaisesItsEventsFromTheControl()
+        {
+            bool bNew;
+            Application app = new Application("SALES", "ORDERENTRY", "REPOSITORY", "SALESDATA", "ADMIN", "admin", LanguageCode.English, 0, 0, 0, out bNew, null);
+            Rowset rs = new Rowset(app.RowsetDefs["ORDER"]);
+            rs.AddBlankLine();
+            FieldDef custId = app.FieldDef("ORDER", "CUSTID");
+            custId.Value = "ALFKI";
+
+            using (Form form = new Form())
+            {
+                DalteRiaField field = new DalteRiaField { RowsetName = "ORDER", FieldName = "CUSTID", Width = 200, Height = 24 };
+                int iTextChanged = 0, iSelChanged = 0;
+                field.TextChanged += (s, e) => iTextChanged++;
+                field.SelectedIndexChanged += (s, e) => iSelChanged++;
+                form.Controls.Add(field);
+                form.Show();
+
+                ComboBox combo = field.Controls.OfType<ComboBox>().Single();
+                Assert.Equal(new[] { "ALFKI", "BONAP", "WOLZA" }, combo.Items.Cast<string>().ToArray());
+                Assert.Equal(0, combo.SelectedIndex);
+                Assert.Equal(0, field.SelectedIndex);
+
+                combo.SelectedIndex = 2;
+
+                Assert.Equal("WOLZA", custId.Value);
+                Assert.Equal(2, field.SelectedIndex);
+                Assert.Equal(1, iSelChanged);
+                Assert.True(iTextChanged >= 1);
+
+                field.SetDropDownWidth(321);
+                Assert.Equal(321, combo.DropDownWidth);
+                field.DroppedDown = true;
+                Assert.True(field.DroppedDown);
+                field.DroppedDown = false;
+                Assert.False(field.DroppedDown);
+            }
+        }
+    }
+}
