@@ -23,8 +23,6 @@ namespace DalteRia
         internal const int ErrAborted = 4, ErrInvalidValue = 20, ErrLogin = 23;
 
         private static readonly List<Application> s_listLive = new List<Application>();
-        private static ThreadingMode s_eThreadingMode;
-        private static long s_lMemMark;
 
         internal object m_native;
         private bool m_bStarted;
@@ -48,13 +46,15 @@ namespace DalteRia
             string strPassword, LanguageCode eLanguage, int iOpt, int iTimeToLive, int iWaitTime, out bool bNew, ProgStartingEventHandler delProgStarting)
             : this()
         {
-            bNew = true;
-            int iResult = Start(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage, delProgStarting);
-            if (iResult != 0)
+            bNew = false;
+            try
             {
-                string strMsg = Errors[Errors.Count - 1].Msg;
+                Module1.vo(this, strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage, iOpt, iTimeToLive, iWaitTime, ref bNew, delProgStarting);
+            }
+            catch
+            {
                 Dispose();
-                throw new OtherErrException(strMsg, iResult, 0);
+                throw;
             }
         }
 
@@ -63,7 +63,7 @@ namespace DalteRia
         /// <summary>The thread's application, or null.</summary>
         public static Application GetApplication()
         {
-            Application app = Thread.GetData(ApplicationNativeInternal.m_appSlot) as Application;
+            Application app = Module1.Native_Application_GetApplication();
             return (app == null || app.IsDetached) ? null : app;
         }
 
@@ -92,19 +92,10 @@ namespace DalteRia
         /// new one; null when no program is configured.</summary>
         public static Application CreateFromRes(LanguageCode eLanguage, Application appOld, ProgStartingEventHandler delProgStarting)
         {
-            string[] arrSet = new[] { "SysName", "PrgName", "ConnName", "DataConnName", "UserName", "Pwd", "Language" }
-                .Select(k => ConfigurationManager.AppSettings[k] ?? string.Empty).ToArray();
-            if (arrSet[0].Length == 0 || arrSet[1].Length == 0)
-                return null;
-            if (eLanguage == LanguageCode.Default && arrSet[6].Length != 0)
-                eLanguage = (LanguageCode)Enum.Parse(typeof(LanguageCode), arrSet[6]);
-            if (appOld != null && !appOld.IsDetached && appOld.IsThisInstance(arrSet[0], arrSet[1], arrSet[2], arrSet[4], arrSet[5], eLanguage, 4096, arrSet[3]))
-                return appOld;
-            bool bNew;
-            return new Application(arrSet[0], arrSet[1], arrSet[2], arrSet[3], arrSet[4], arrSet[5], eLanguage, 0, 0, 0, out bNew, delProgStarting);
+            return Module1.Native_Application_CreateFromRes(eLanguage, appOld, delProgStarting);
         }
 
-        public static Application GetApplicationForDesign() { return GetApplicationForDesign(null, true); }
+        public static Application GetApplicationForDesign() { return Module1.Native_Application_GetApplicationForDesign(); }
 
         public static Application GetApplicationForDesign(ISite site) { return GetApplicationForDesign((IServiceProvider)site, false); }
 
@@ -114,67 +105,41 @@ namespace DalteRia
         /// program, started and announced to the registered controls.</summary>
         public static Application GetApplicationForDesign(IServiceProvider sp, bool bWPF)
         {
-            Application app = GetApplication();
-            if (app != null && app.IsProgramStarted())
-                return app;
-            app = CreateFromRes(LanguageCode.Default, null);
-            if (app != null)
-                InitNotification.OnDalteRiaInitialized(sp);
-            return app;
+            return Module1.Native_Application_GetApplicationForDesign(sp, bWPF);
         }
 
         /// <summary>The thread's application when there is one, else a new one for that program.</summary>
         public static Application OpenFromPool(string strSysName, string strPrgName, string strConnectName, string strDataConnectName, string strUserName,
             string strPassword, LanguageCode eLanguage, int iOpt, int iTimeToLive, int iWaitTime, ref bool bNew, ProgStartingEventHandler delProgStarting)
         {
-            Application app = GetApplication();
-            if (app != null)
-                return app;
-            return new Application(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage,
-                iOpt, iTimeToLive, iWaitTime, out bNew, delProgStarting);
+            return Module1.Native_Application_OpenFromPool(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage,
+                iOpt, iTimeToLive, iWaitTime, ref bNew, delProgStarting);
         }
 
         /// <summary>Closes every application of the process; true when all are closed.</summary>
         public static bool CloseAll(int iTimeOut)
         {
-            Application[] arrApps;
-            lock (s_listLive)
-                arrApps = s_listLive.ToArray();
-            foreach (Application app in arrApps)
-                app.Dispose();
-            lock (s_listLive)
-                return s_listLive.Count == 0;
+            return Module1.Native_Application_CloseAll(iTimeOut);
         }
 
         /// <summary>The engine's threading mode; only ThreadingMode values 0 and 1 are accepted.</summary>
         public static ThreadingMode ThreadingMode
         {
-            get { return s_eThreadingMode; }
-            set
-            {
-                if ((int)value < 0 || (int)value > 1)
-                    throw new ParamException("Bad threading mode", 0, (int)value, 0, "eThreadingMode");
-                s_eThreadingMode = value;
-            }
+            get { return Module1.Native_Application_GetThreadingMode(); }
+            set { Module1.Native_Application_SetThreadingMode(value); }
         }
 
         /// <summary>The extra information of the engine's last errors: the texts of the native message
         /// boxes, which only the native engine shows; the stand-in shows none.</summary>
-        public static string GetErrorExtraInfo() { return string.Empty; }
+        public static string GetErrorExtraInfo() { return Module1.Native_Application_GetErrorExtraInfo(); }
 
-        public static void MemTraceDumpStat()
-        {
-            Trace.WriteLine("DalteRia memory: " + GC.GetTotalMemory(false) + " bytes");
-        }
+        public static void MemTraceDumpStat() { Module1.Native_Application_MemTraceDumpStat(); }
 
-        public static void MemTraceMarkStart() { s_lMemMark = GC.GetTotalMemory(false); }
+        public static void MemTraceMarkStart() { Module1.Native_Application_MemTraceMarkStart(); }
 
-        public static void MemTraceMarkEnd()
-        {
-            Trace.WriteLine("DalteRia memory since the mark: " + (GC.GetTotalMemory(false) - s_lMemMark) + " bytes");
-        }
+        public static void MemTraceMarkEnd() { Module1.Native_Application_MemTraceMarkEnd(); }
 
-        public static void MemTraceDump() { MemTraceDumpStat(); }
+        public static void MemTraceDump() { Module1.Native_Application_MemTraceDump(); }
 
         private static void SetCurrent(Application app)
         {

@@ -38,12 +38,43 @@ namespace DalteRia.Internal
 
 namespace DalteRia
 {
-    /// <summary>A field control: a Windows Forms control whose native field control a helper hosts.
-    /// The helper type (DalteRia.Internal.DalteRiaFieldHelperBase) belongs to 003_DalteRiaInternal,
-    /// not built yet: m_helper is typed object until it is.</summary>
+    /// <summary>A field control: a Windows Forms control whose native field control a helper
+    /// (DalteRia.Internal.DalteRiaFieldHelper, 003_DalteRiaInternal) hosts.</summary>
     public class DalteRiaField : Control
     {
-        internal object m_helper;
+        internal DalteRia.Internal.DalteRiaFieldHelperBase m_helper;
+
+        public DalteRiaField()
+        {
+            m_helper = new DalteRia.Internal.DalteRiaFieldHelper(this);
+        }
+
+        /// <summary>The rowset and field shown; the control is built again for a new field.</summary>
+        public string RowsetName { get { return m_helper.RowsetName; } set { m_helper.RowsetName = value; m_helper.RecreateCtlv(); } }
+        public string FieldName { get { return m_helper.FieldName; } set { m_helper.FieldName = value; m_helper.RecreateCtlv(); } }
+        public CtlType ControlType { get { return m_helper.ControlType; } set { m_helper.ControlType = value; m_helper.RecreateCtlv(); } }
+
+        public int SelectedIndex { get { return m_helper.SelectedIndex; } set { m_helper.SelectedIndex = value; } }
+        public bool DroppedDown { get { return m_helper.DroppedDown; } set { m_helper.DroppedDown = value; } }
+        public void SetDropDownWidth(int iWidth) { m_helper.SetDropDownWidth(iWidth); }
+        public void Select(int iStart, int iLength) { m_helper.Select(iStart, iLength); }
+
+        protected override void OnCreateControl() { base.OnCreateControl(); m_helper.OnCreateControl(); }
+        protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); m_helper.OnFontChanged(); }
+        protected override void OnBackColorChanged(EventArgs e) { base.OnBackColorChanged(e); m_helper.OnBackColorChanged(); }
+        protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); m_helper.OnGotFocus1(); }
+        protected override void OnLostFocus(EventArgs e) { base.OnLostFocus(e); m_helper.OnLostFocus1(); }
+        protected override void OnKeyDown(KeyEventArgs e) { base.OnKeyDown(e); m_helper.OnKeyDown(e); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && m_helper != null)
+            {
+                m_helper.Dispose();
+                m_helper = null;
+            }
+            base.Dispose(disposing);
+        }
 
         public event EventHandler SelectedIndexChanged;
         public event EventHandler CheckedChanged;
