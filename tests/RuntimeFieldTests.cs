@@ -56,6 +56,23 @@ namespace DalteRia.Tests
                 Assert.True(field.DroppedDown);
                 field.DroppedDown = false;
                 Assert.False(field.DroppedDown);
+
+                DalteRiaField dateField = new DalteRiaField { RowsetName = "ORDER", FieldName = "ORDERDATE", Top = 30, Width = 200, Height = 24 };
+                int iDateChanged = 0;
+                dateField.TextChanged += (s, e) => iDateChanged++;
+                form.Controls.Add(dateField);
+                TextBox edit = dateField.Controls.OfType<TextBox>().Single();
+
+                edit.Text = "2024/03/01";
+
+                Assert.Equal("2024/03/01", app.FieldDef("ORDER", "ORDERDATE").Value);
+                Assert.Equal(1, iDateChanged);
+                dateField.Select(5, 2);
+                Assert.Equal("03", edit.SelectedText);
+                custId.Value = "NOSUCH";
+                Assert.True(field.Focus());
+                Assert.True(dateField.Focus());
+                Assert.Contains("'NOSUCH' is not one of the field's choices", DalteRia.Application.GetErrorExtraInfo());
             }
         }
     }
