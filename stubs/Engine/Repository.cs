@@ -3,8 +3,10 @@
 // rowset tree defs, macros, atoms, choice lists, tool folders) from one description file,
 // Repository.xml, embedded in this assembly; the environment variable DALTERIA_REPOSITORY can name
 // another description file. Each connection is an SQLite database: the file it names, or a file in
-// the temp folder made for this process; its Script runs when the file is created. A repository
-// connection also gets the catalog tables SYSTSYST and SYSTAPP, filled from the systems and programs.
+// the temp folder made for this process and application domain; its Script runs when the file is
+// created. A repository connection also gets the catalog tables SYSTSYST and SYSTAPP, filled from
+// the systems and programs. The files are in WAL mode, so that readers and the one writer of other
+// connections do not wait for each other.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -111,7 +113,7 @@ namespace DalteRia
             string strFile = Attr(conn, "File");
             bool bTemp = string.IsNullOrEmpty(strFile);
             string strPath = bTemp
-                ? Path.Combine(Path.GetTempPath(), "dalteria-" + Process.GetCurrentProcess().Id + "-" + strName + ".db")
+                ? Path.Combine(Path.GetTempPath(), "dalteria-" + Process.GetCurrentProcess().Id + "-" + AppDomain.CurrentDomain.Id + "-" + strName + ".db")
                 : Path.GetFullPath(Path.Combine(BaseDir, strFile));
             lock (s_lock)
             {
@@ -119,8 +121,9 @@ namespace DalteRia
                 {
                     if (bTemp)
                     {
-                        File.Delete(strPath);
-                        AppDomain.CurrentDomain.ProcessExit += delegate { try { File.Delete(strPath); } catch (IOException) { } };
+                        DeleteDatabase(strPath);
+                        AppDomain.CurrentDomain.ProcessExit += delegate { DeleteDatabase(strPath); };
+                        AppDomain.CurrentDomain.DomainUnload += delegate { DeleteDatabase(strPath); };
                     }
                     if (!File.Exists(strPath))
                         CreateDatabase(conn, strPath);
@@ -129,11 +132,21 @@ namespace DalteRia
             return strPath;
         }
 
+        private static void DeleteDatabase(string strPath)
+        {
+            foreach (string strFile in new[] { strPath, strPath + "-wal", strPath + "-shm" })
+            {
+                try { File.Delete(strFile); }
+                catch (IOException) { }
+            }
+        }
+
         private static void CreateDatabase(XElement conn, string strPath)
         {
             using (SqliteConnection cnx = new SqliteConnection("Data Source=" + strPath))
             {
                 cnx.Open();
+                Run(cnx, "PRAGMA journal_mode=WAL");
                 using (SqliteTransaction trans = cnx.BeginTransaction())
                 {
                     if (SameName(Attr(conn, "Type"), "Repository"))

@@ -139,12 +139,22 @@ namespace DalteRia
             }
         }
 
+        /// <summary>Ends the transaction; a failure (the database busy) keeps it and throws
+        /// OtherErrException with the database's code.</summary>
         private void EndTransaction(string strSql)
         {
             if (m_bInTrans)
             {
+                try
+                {
+                    RunRaw(strSql);
+                }
+                catch (SqliteException ex)
+                {
+                    ErrorMessage = ex.Message;
+                    throw new OtherErrException(ex.Message, (int)ex.ErrorCode, 0);
+                }
                 m_bInTrans = false;
-                RunRaw(strSql);
             }
         }
 
