@@ -143,7 +143,7 @@ namespace DalteRia
                 iResult = cmd.Execute(out cursor);
             }
             if (iResult != 0)
-                Application.Errors.Add(iResult, ErrorLevel.Error, conn.ErrorMessage, "RowsetTree.ReadFromDb", ObjType.RowsetTree, this);
+                Application.Errors.Add(iResult, ErrorLevel.Error, conn.ErrorMessage, "RowsetTree.ReadFromDb", ObjType.RowsetTree, RowsetTreeDef);
             return iResult;
         }
 
@@ -185,7 +185,7 @@ namespace DalteRia
             if ((e.EventState & (EventState.Error | EventState.ImmediateStop | EventState.InvalidValue)) != 0)
             {
                 app.Errors.Add(Application.ErrAborted, ErrorLevel.Error, "The update of " + RowsetTreeDef.Name + " was stopped",
-                    "RowsetTree.UpdateToDb", ObjType.RowsetTree, this);
+                    "RowsetTree.UpdateToDb", ObjType.RowsetTree, RowsetTreeDef);
                 return Application.ErrAborted;
             }
             RowsetTreeDef.BuildSqlCommand(false);
@@ -345,7 +345,7 @@ namespace DalteRia
                 }
             }
             if (iResult != 0)
-                Application.Errors.Add(iResult, ErrorLevel.Error, conn.ErrorMessage, "RowsetTree.UpdateToDb", ObjType.RowsetTree, this);
+                Application.Errors.Add(iResult, ErrorLevel.Error, conn.ErrorMessage, "RowsetTree.UpdateToDb", ObjType.RowsetTree, RowsetTreeDef);
             return iResult;
         }
     }
