@@ -1,15 +1,11 @@
 // Stand-in for the DalteRia runtime engine (the product's native-core runtime, not in the repository).
 // The application: one started program of a system of the repository description, with its
 // connections, definitions, atoms, errors and events. The application a thread works with is kept in
-// the thread's slot ApplicationNativeInternal.m_appSlot. The statics that the native bridge (004's
-// Module1) serves get a plain body here: they open the program named by the settings SysName,
-// PrgName, ConnName, DataConnName, UserName, Pwd and Language of the program's configuration
-// (appSettings), the keys of the design-time DalteRiaInfo resources.
+// the thread's slot ApplicationNativeInternal.m_appSlot. The statics, and the 12-argument
+// constructor, go through the native bridge (004's Module1), which opens a program with Init.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Configuration;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
@@ -21,8 +17,6 @@ namespace DalteRia
     {
         /// <summary>Codes of the engine's own failures (SQLite's codes of the same meaning).</summary>
         internal const int ErrAborted = 4, ErrInvalidValue = 20, ErrLogin = 23;
-
-        private static readonly List<Application> s_listLive = new List<Application>();
 
         internal object m_native;
         private bool m_bStarted;
@@ -37,8 +31,6 @@ namespace DalteRia
             Connections = new Connections(this);
             SessionId = -1;
             ClearProgram();
-            lock (s_listLive)
-                s_listLive.Add(this);
         }
 
         /// <summary>Starts the program and makes it the thread's application; throws when it cannot start.</summary>
@@ -182,8 +174,6 @@ namespace DalteRia
             m_bDetached = true;
             if (Thread.GetData(ApplicationNativeInternal.m_appSlot) == this)
                 SetCurrent(null);
-            lock (s_listLive)
-                s_listLive.Remove(this);
         }
 
         public int SessionId { get; private set; }
