@@ -136,7 +136,7 @@ namespace DalteRia.Wizard
                             // The application entry is added after loading, not read from the
                             // file. If the file already holds that key, Add throws and the catch
                             // returns null.
-                            ctx.Add(ContextDicEntryName.ApplicationEntry, Application.GetApplication());
+                            ctx.Add(ContextDicEntryName.ApplicationEntry, DalteRia.Application.GetApplication());
                         }
                         catch
                         {

@@ -7,11 +7,10 @@ using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using EnvDTE;
-using EnvDTE80;
 
-using DalteRia.Core.Services;
 using DalteRia.Toolkit;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 
 namespace DalteRia.Wizard
 {

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows.Forms;
 using EnvDTE;
+using DalteRia.Wizard.Generator;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
 using DalteRia.Wizard.UI.Engine;

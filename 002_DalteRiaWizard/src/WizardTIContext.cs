@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using EnvDTE;
-using EnvDTE80;
 using DalteRia.Toolkit;
 using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
-using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Shell;
 
 namespace DalteRia.Wizard
 {

@@ -9,8 +9,6 @@ using DalteRia.Wizard.UI.Steps;
 using System;
 using System.Windows.Forms;
 using System.IO;
-using DalteRia.Netbeans.Toolkit;
-using DalteRia.Wizard.UI.Translation;
 
 
 namespace DalteRia.Wizard

@@ -4,13 +4,10 @@ using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
-using DalteRia.Wizard.Generator.Services;
 using DalteRia.Wizard.UI.Engine;
 using DalteRia.Wizard.UI.Steps;
-using DalteRia.Wizard.UI.Translation;
 using System;
 using System.Windows.Forms;
-using DalteRia.Netbeans.Toolkit;
 
 namespace DalteRia.Wizard
 {

@@ -25,7 +25,7 @@ namespace DalteRia.Wizard.Generator
             // Templates compile in a separate step and need this assembly and the application
             // assembly to resolve the Info and Helper types named above.
             AddAssembly(typeof(WizTemplateParser<T, U>).Assembly.Location);
-            m_listReferencedAssembly.Add(typeof(DalteRia.Wizard.Application).Assembly.Location);
+            m_listReferencedAssembly.Add(typeof(DalteRia.Application).Assembly.Location);
 
             object dte = genHelper.DTEHelper.Dte;
             if (dte == null)

@@ -3,9 +3,9 @@ using System;
 using DalteRia.Toolkit.CodeGen;
 
 using EnvDTE;
-using EnvDTE80;
 
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 
 namespace DalteRia.Wizard.Generator.Helper
 {

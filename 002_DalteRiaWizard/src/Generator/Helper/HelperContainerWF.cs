@@ -3,6 +3,7 @@ using System;
 using DalteRia.Toolkit.CodeGen;
 using EnvDTE;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 
 namespace DalteRia.Wizard.Generator.Helper
 {

@@ -1,5 +1,4 @@
 using Microsoft.VisualStudio.TemplateWizard;
-using EnvDTE80;
 using EnvDTE;
 
 

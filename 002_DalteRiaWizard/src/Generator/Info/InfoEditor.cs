@@ -1,4 +1,3 @@
-using DalteRia.Toolkit.Util;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Schema;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.Collections.Generic;
 using DalteRia;
-using DalteRia.Collections;
 
 namespace DalteRia.Wizard.Generator.Info
 {

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using DalteRia.Toolkit;
 using DalteRia.Toolkit.WF;
 using DalteRia.Wizard.Generator.Info;
-using DalteRia.Wizard.Generator.Util;
 using DalteRia.Wizard.UI.Engine;
 using EnvDTE;
 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 using DalteRia.Toolkit;
 using DalteRia.Wizard.Generator;
+using Info = DalteRia.Wizard.Generator.Info;
 
 namespace DalteRia.Wizard.UI.Steps
 {

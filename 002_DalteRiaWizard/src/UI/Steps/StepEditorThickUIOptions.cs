@@ -15,7 +15,7 @@ namespace DalteRia.Wizard.UI.Steps
 	{
 		#region Construction
 
-		private Toolkit.V2V8.Application m_app;
+		private Application m_app;
 		private Info.InfoEditor m_editorInfo;
 		private Info.InfoTransactionGeneration m_transGenInfo;
 		private bool m_bLoading = false;
@@ -48,7 +48,7 @@ namespace DalteRia.Wizard.UI.Steps
 						Info.ContextDicEntryName.TransactionGenerationInfoEntry 
 				},
 				new Type[] { 
-						typeof( Toolkit.V2V8.Application ), 
+						typeof( Application ), 
 						typeof( Info.InfoTransactionGeneration ) 
 				},
 				out strError );
@@ -60,7 +60,7 @@ namespace DalteRia.Wizard.UI.Steps
 		/// Each tree node's text is the rowset node name, which SetTreeNodesInfo later compares
 		/// against the info name.
 		/// </summary>
-		private void CreateTreeNodes( Toolkit.V2V8.RowsetTreeDefNode rstNode, TreeNode nodeParent )
+		private void CreateTreeNodes( RowsetTreeDefNode rstNode, TreeNode nodeParent )
 		{
 			TreeNode node = null;
 
@@ -79,13 +79,13 @@ namespace DalteRia.Wizard.UI.Steps
 			}
 
 			// Create the children.
-			foreach ( Toolkit.V2V8.RowsetTreeDefNode childNode in rstNode.Nodes )
+			foreach ( RowsetTreeDefNode childNode in rstNode.Nodes )
 			{
 				CreateTreeNodes( childNode, node );
 			}
 		}
 
-		private void SetTreeNodesInfo( TreeNode nodeTree, Info.InfoNodeThick nodeInfo, Toolkit.V2V8.RowsetTreeDefNode rstNode )
+		private void SetTreeNodesInfo( TreeNode nodeTree, Info.InfoNodeThick nodeInfo, RowsetTreeDefNode rstNode )
 		{
 			int cntNodeTreeChildren;
 			bool bFoundChanges = false;
@@ -129,7 +129,7 @@ namespace DalteRia.Wizard.UI.Steps
 			}
 		}
 
-		private bool CheckIdenticalNode( Toolkit.V2V8.RowsetTreeDefNode nodePhysical, Info.InfoNodeBase nodeLogical )
+		private bool CheckIdenticalNode( RowsetTreeDefNode nodePhysical, Info.InfoNodeBase nodeLogical )
 		{
 			bool bAnswer;
 			int cntNodeTreeChildren = nodePhysical.Nodes.Count;
@@ -158,8 +158,8 @@ namespace DalteRia.Wizard.UI.Steps
 		private bool ChkRebuildTreeNecessary()
 		{
 			// Check if node info is compatible with tree definitions.
-			Toolkit.V2V8.RowsetTreeDef rstTree;
-			Toolkit.V2V8.RowsetTreeDefNode nodePhysical;
+			RowsetTreeDef rstTree;
+			RowsetTreeDefNode nodePhysical;
 			Info.InfoNodeBase nodeLogical;
 			string strRowsetName, strStartingNodeName;
 			bool bResult = true;
@@ -200,8 +200,8 @@ namespace DalteRia.Wizard.UI.Steps
 
 		private void PopulateTree()
 		{
-			Toolkit.V2V8.RowsetTreeDef rstTree;
-			Toolkit.V2V8.RowsetTreeDefNode rstNodeStart;
+			RowsetTreeDef rstTree;
+			RowsetTreeDefNode rstNodeStart;
 			string strRowsetName;
 
 			strRowsetName = m_transGenInfo.TransactionRowsetTreeName;
@@ -271,7 +271,7 @@ namespace DalteRia.Wizard.UI.Steps
 			}
 			// The indexer throws if an entry is absent. ValidatePrerequesite checks for these two
 			// entries.
-			m_app = m_dictContext[ Info.ContextDicEntryName.ApplicationEntry ] as Toolkit.V2V8.Application;
+			m_app = m_dictContext[ Info.ContextDicEntryName.ApplicationEntry ] as Application;
 			m_transGenInfo = m_dictContext[ Info.ContextDicEntryName.TransactionGenerationInfoEntry ] as Info.InfoTransactionGeneration;
 		}
 

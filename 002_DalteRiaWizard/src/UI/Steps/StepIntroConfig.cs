@@ -2,6 +2,7 @@ namespace DalteRia.Wizard.UI.Steps
 {
     public class StepIntroConfig : StepConfigBase
     {
+        public const string StepDicEntryName = "StepIntroConfig";
         public string   DescText;
         
         public StepIntroConfig(string strDescText, bool bReplace)

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using EnvDTE;
 
 using DalteRia.Wizard.Generator.Info;
-using DalteRia.Wizard.Generator.DTEHelper;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 using DalteRia.Wizard.UI.Engine;
 
 namespace DalteRia.Wizard.UI.Steps

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using DalteRia.Wizard.Generator;
+using Info = DalteRia.Wizard.Generator.Info;
 
 namespace DalteRia.Wizard.UI.Steps
 {

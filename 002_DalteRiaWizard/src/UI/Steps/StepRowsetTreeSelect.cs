@@ -7,7 +7,7 @@ using DalteRia.Wizard.Generator.Info;
 
 namespace DalteRia.Wizard.UI.Steps
 {
-    public class StepRowsetTreeSelect : StepBase
+    public partial class StepRowsetTreeSelect : StepBase
     {
         private InfoTransactionGeneration m_generationInfo;
 

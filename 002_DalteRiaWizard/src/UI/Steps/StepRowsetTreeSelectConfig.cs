@@ -5,6 +5,7 @@ namespace DalteRia.Wizard.UI.Steps
     /// </summary>
     public class StepRowsetTreeSelectConfig : StepConfigBase
     {
+        public const string StepDicEntryName = "StepRowsetTreeSelectConfig";
         private bool m_bHideSelectionBuffer;
         private bool m_bHideGenType;
         private bool m_bHidePopup;

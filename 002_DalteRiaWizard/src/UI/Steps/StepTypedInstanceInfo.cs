@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using DalteRia.Wizard.UI.Engine;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 using EnvDTE;
 using Microsoft.Win32;
 

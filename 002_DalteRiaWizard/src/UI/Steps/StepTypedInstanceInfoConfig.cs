@@ -6,6 +6,7 @@ namespace DalteRia.Wizard.UI.Steps
     /// </summary>
     public class StepTypedInstanceInfoConfig : StepConfigBase
     {
+        public const string StepDicEntryName = "StepTypedInstanceInfoConfig";
         #region Member
         private bool? m_bForceGenerateTI;
         private bool? m_bForceGeneratePOCO;

@@ -4,9 +4,7 @@ using System.Collections;
 
 using EnvDTE;
 
-using DalteRia.Wizard.UI.Controls;
 using DalteRia.Wizard.UI.Engine;
-using DalteRia.Wizard.Config.UserConfig;
 using DalteRia.Wizard.Generator;
 using DalteRia.Wizard.Generator.Info;
 
