@@ -821,7 +821,7 @@ namespace DalteRia.Wizard.Generator
 
 			CodeCompileUnit compileUnit = GenerateCompilationUnit(bEmpty, strParent);
 
-			StringWriter sr = new StringWriter();
+			StringWriter sr = new StringWriter() { NewLine = "\r\n" };
 			IndentedTextWriter tw = new IndentedTextWriter(sr, "    ");
 
 			provider.GenerateCodeFromCompileUnit(
@@ -900,8 +900,8 @@ namespace DalteRia.Wizard.Generator
                 return strRes;
             }
 
-            // Skip the two characters of "\r\n". This assumes the writer emits Windows line
-            // breaks; with bare "\n" the search above fails and the result is empty.
+            // Skip the two characters of "\r\n", the line break GenerateCode gives its writer on
+            // every platform.
             idx1 += 2;
 
             idx2 = strText.IndexOf(strEndTag, idx1);
