@@ -4,6 +4,7 @@ using EnvDTE;
 using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 
 namespace DalteRia.Wizard
 {

@@ -5,6 +5,7 @@ using DalteRia.Toolkit;
 using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 
 namespace DalteRia.Wizard
 {

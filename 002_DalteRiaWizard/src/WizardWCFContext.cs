@@ -2,6 +2,7 @@ using System.Xml.XPath;
 using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 using DalteRia.Toolkit;
 using System.Windows.Forms;
 using System.Collections.Generic;

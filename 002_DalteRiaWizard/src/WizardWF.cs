@@ -51,7 +51,7 @@ namespace DalteRia.Wizard
             WizTemplateParser<InfoContainerWF, HelperContainerWF> tempParser = new WizTemplateParser<InfoContainerWF, HelperContainerWF>(infoCont, helperCont, new string[] { "DalteRia.Wizard.Generator.Helper" }, new string[] { "System.Windows.Forms.dll", typeof(EnvDTE.Project).Assembly.Location, Path.Combine(netDir, "DalteRia.Toolkit.WF.V1.dll"), Path.Combine(netDir, "DalteRia.Framework.Thick.V1.dll"), Path.Combine(netDir, "DalteRia.Framework.WF.V1.dll") }, true);
             // Unlike WPF and WCF, a handler is passed so the generator instance produced by the WF
             // helper is the one the parser uses.
-            tempParser.GenerateTemplate(infoCont.TemplateInfo.TemplateFileFullPath, out genOut, new { GeneratorFactory = new Func<TemplateParser<InfoContainerWF, HelperContainerWF>, WFCodeGenerator, WFCodeGenerator>(GenerateWFCodeHandler) });
+            tempParser.GenerateTemplate(infoCont.TemplateInfo.TemplateFileFullPath, out genOut, new { WFGenerator = new Func<TemplateParser<InfoContainerWF, HelperContainerWF>, WFCodeGenerator, WFCodeGenerator>(GenerateWFCodeHandler) });
             // Engine output is logged only when there is some; null or empty output writes
             // nothing.
             if (!String.IsNullOrEmpty(genOut))

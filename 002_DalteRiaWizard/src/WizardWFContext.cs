@@ -3,6 +3,7 @@ using DalteRia.Toolkit.CodeGen;
 using DalteRia.Wizard.Generator;
 using DalteRia.Wizard.Generator.Helper;
 using DalteRia.Wizard.Generator.Info;
+using Language = DalteRia.Wizard.Generator.Info.Language;
 using DalteRia.Toolkit;
 using System.Windows.Forms;
 using System.Collections.Generic;
