@@ -70,6 +70,23 @@ namespace DalteRia.Toolkit.Remoting.Edmx
             return setting;
         }
 
+        /// <summary>
+        /// The XML DeserializeFromResource reads.
+        /// </summary>
+        public string Serialize()
+        {
+            XElement root = new XElement("ModelSetting",
+                new XAttribute("AssemblyFilePath", AssemblyFilePath),
+                new XAttribute("ModelName", ModelName),
+                new XAttribute("TransactionRowsetTreeName", TransactionRowsetTreeName),
+                new XAttribute("PocoTypeFullName", PocoTypeFullName),
+                TableMapping.Select(table => new XElement("Table", new XAttribute("Name", table.Key),
+                    table.Value.ColumnToProperty.Select(col => new XElement("Column", new XAttribute("Name", col.Key), new XAttribute("Property", col.Value))),
+                    table.Value.TableToProperty.SelectMany(child => child.Value.Select(prop =>
+                        new XElement("Child", new XAttribute("Table", child.Key), new XAttribute("Property", prop)))))));
+            return root.ToString();
+        }
+
         internal EntityMapping GetMapping(string strTableName)
         {
             EntityMapping map;
