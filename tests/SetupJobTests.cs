@@ -59,7 +59,8 @@ namespace DalteRia.Tests
 
         string VS(string version, params string[] path) => Path.Combine(root, "vs", "VisualStudio", version, Path.Combine(path));
 
-        /// <summary>A small assembly put where setup takes a product DLL from (setup only copies it).</summary>
+        /// <summary>A small assembly put where setup takes a product DLL from (setup only copies it);
+        /// the build lays out the toolkit and the wizard's connector in the release folders only.</summary>
         void PutAssembly(string relativePath)
         {
             string target = Path.Combine(basePath, relativePath);
@@ -102,7 +103,6 @@ namespace DalteRia.Tests
         [Fact]
         public void WizardOptionInstallsAndRemovesAddInTemplatesRegistryAndConnector()
         {
-            PutAssembly("bin/sdnet/v40/private/DalteRia.Wizard.VSNetConnectorV80.dll");
             string addIn = "/usr/share/Microsoft/VisualStudio/10.0/Addins/DalteRiaV80.AddIn";
             string template = VS("12.0", "Common7", "IDE", "ItemTemplates", "VisualBasic", "DalteRia", "DalteRiaWF_VB.zip");
             string connector = VS("11.0", "Common7", "IDE", "PublicAssemblies", "DalteRia.Wizard.VSNetConnectorV80.dll");
@@ -126,7 +126,6 @@ namespace DalteRia.Tests
         [Fact]
         public void ToolboxOptionInstallsAndRemovesThePackageAndAssemblyFolders()
         {
-            PutAssembly("bin/sdnet/v40/public/DalteRia.Toolkit.dll");
             string extensions = VS("10.0", "Common7", "IDE", "Extensions");
 
             Assert.Contains("VS2013: The toolbox has been registred for FW4_0", Setup(true, "-i", "-oT"));
@@ -165,8 +164,6 @@ namespace DalteRia.Tests
         [Fact]
         public void InstallAndUninstallWithoutRegistrationRunNeitherDevenvNorVSIXInstaller()
         {
-            PutAssembly("bin/sdnet/v40/public/DalteRia.Toolkit.dll");
-            PutAssembly("bin/sdnet/v40/private/DalteRia.Wizard.VSNetConnectorV80.dll");
             string template = VS("11.0", "Common7", "IDE", "ItemTemplates", "CSharp", "DalteRia", "DalteRiaWF_CS.zip");
 
             string output = Setup(true, "-i-", "-tVS2012", "-v4");
