@@ -353,7 +353,7 @@ namespace DalteRia.Toolkit.CodeGen {
             while (iPos < iLength && Char.IsWhiteSpace(strTag[iPos])) {
               iPos++;
             }
-            strPragmaParam = strTag.Substring(iPos);
+            strPragmaParam = strTag.Substring(iPos).TrimEnd();
             ePragma = pi.m_ePragma;
 
             if (pi.m_bHasParam == String.IsNullOrEmpty(strPragmaParam.Trim())) {

@@ -505,7 +505,7 @@ namespace {0} {{
                                                       bExtValue,
                                                       bAppend,
                                                       bForceValidation,
-                                                      {6}poco.{5},
+                                                      poco.{5},
                                                       pocoValueConverter,
                                                       pocoStateConverter);
             return(eRetVal);
@@ -529,7 +529,7 @@ namespace {0} {{
                                                        {1} poco,
                                                        DalteRia.Remoting.IPocoValueConverter                   pocoValueConverter,
                                                        DalteRia.Remoting.IPocoStateConverter                   pocoStateConverter) {{
-            m_serRoot.SaveRowsetToObjects(rowset, context, bExtValue, eLineTypes, poco.{5}, pocoValueConverter, pocoStateConverter);
+            m_serRoot.SaveRowsetToObjects(rowset, context, bExtValue, eLineTypes, {6}poco.{5}, pocoValueConverter, pocoStateConverter);
         }}
 
         protected override void SaveRowsetTreeToObjects(DalteRia.Rowset                                        rowset,
@@ -1996,7 +1996,7 @@ namespace {0} {{
             serializer = FindSerializer(pocoMemberBinder, pocoValueConverter != null, pocoStateConverter != null, rowset.RowsetDef, typeof(T), bExtValue, bForceInstantLoading) as POCORowsetSerializer<T>;
             rowset.FreezeLineEvent();
             try {
-                eRetVal = (ErrorCode)serializer.LoadRowsetFromObjects(rowset, context, bVerifyAllPoco, bExtValue, bForceValidation, colPoco, pocoValueConverter, pocoStateConverter);
+                eRetVal = (ErrorCode)serializer.LoadRowsetFromObjects(rowset, context, bExtValue, bVerifyAllPoco, bForceValidation, colPoco, pocoValueConverter, pocoStateConverter);
             } finally {
                 rowset.UnfreezeLineEvent();
             }
