@@ -262,6 +262,7 @@ namespace DalteRia.Toolkit {
                 // The field definitions are indexed in step with filterOpArray: the n-th operator
                 // applies to the n-th field.
                 FieldDef[] fldDefArray = filterClause.GetFieldDefArray(rsTreeDefSB.Application, out bool blHasDef);
+                if (!blHasDef) throw new ArgumentException("Unable to get the FieldDefs of the specifiedfilter clause", "filterClause");
                 FilterAndOr andOr = filterClause.AndOr;
 
                 string strColParam1, strColParam2;
