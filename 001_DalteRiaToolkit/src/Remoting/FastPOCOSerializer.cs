@@ -1750,7 +1750,7 @@ namespace {0} {{
                                                             bool bAcceptPartialMatching, out string strSerTypeName, out bool bAtLeastOneNonStringField) {
             string retStr = GenerateRowsetSerializer(pocoMemberBinder, bSupportValueConverter, bSupportStateConverter, rowsetDef, typePOCO, listReferencedAssembly, bAcceptPartialMatching, out bAtLeastOneNonStringField);
             retStr = "namespace " + strNameSpace + " {\r\n" + retStr + "}\r\n";
-            strSerTypeName = strNameSpace + "." + typePOCO.FullName.Replace('+', '_').Replace('.', '_') + "Serializer";
+            strSerTypeName = strNameSpace + "." + typePOCO.FullName.Replace('+', '_').Replace('.', '_') + "SerializerRC1";
             return(retStr);
         }
 
@@ -1814,7 +1814,7 @@ namespace {0} {{
                 strSer = GenerateRowsetSerializer(pocoMemberBinder, bSupportValueConverter, bSupportStateConverter, rowsetDef, typePOCO, listReferencedAssemblies, "DalteRia.Toolkit.Remoting.RSSerializer" + rowsetDef.Name.Replace("$", ""), bAcceptPartialMatching, out strSerTypeName, out bAtLeastOneNonStringField);
             }
             cr = CompileCSCode(strSer, listReferencedAssemblies.ToArray());
-            if(cr.Errors.Count == 0) {
+            if(!cr.Errors.HasErrors) {
                 asmSer = cr.CompiledAssembly;
                 retType = asmSer.GetType(strSerTypeName);
             } else {
