@@ -12,6 +12,14 @@ namespace DalteRia.Tests
             return app;
         }
 
+        /// <summary>An order with its lines, read by the toolkit's default transaction data access.</summary>
+        public static RowsetTree ReadOrder(Application app, string strOrderId)
+        {
+            RowsetTree tree = new RowsetTree(app.RowsetTreeDefs["ORDERS"]);
+            Xunit.Assert.Equal(0, new DalteRia.Toolkit.DataAccessDefault().LoadTransactionData(tree, new[] { strOrderId }));
+            return tree;
+        }
+
         /// <summary>The first column of each row a query gives, on a connection of its own.</summary>
         public static string[] Query(Application app, string strSql)
         {
@@ -26,5 +34,13 @@ namespace DalteRia.Tests
             }
             return list.ToArray();
         }
+    }
+
+    /// <summary>A test class whose tests work in the order entry program, closed after each test.</summary>
+    public abstract class ToolkitAppTests : System.IDisposable
+    {
+        protected readonly Application m_app = ToolkitApp.Open();
+
+        public void Dispose() { Application.CloseAll(0); }
     }
 }

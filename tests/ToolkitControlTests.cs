@@ -59,15 +59,8 @@ namespace DalteRia.Tests
 
     /// <summary>Jobs 13 and 14: a grid bound to a rowset, and controls joined to the application session.</summary>
     [Collection("Runtime")]
-    public class ToolkitControlTests : IDisposable
+    public class ToolkitControlTests : ToolkitAppTests
     {
-        readonly DalteRia.Application m_app = ToolkitApp.Open();
-
-        public void Dispose()
-        {
-            DalteRia.Application.CloseAll(0);
-        }
-
         [Fact]
         public void GridShowsSortsAndEditsTheRowsetThroughTheAdaptor()
         {

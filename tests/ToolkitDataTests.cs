@@ -27,22 +27,8 @@ namespace DalteRia.Tests
 
     /// <summary>Jobs 4, 9, 10, 11 and 12: SQL, selection buffers, transactions and integrity on the stand-in's data.</summary>
     [Collection("Runtime")]
-    public class ToolkitDataTests : IDisposable
+    public class ToolkitDataTests : ToolkitAppTests
     {
-        readonly Application m_app = ToolkitApp.Open();
-
-        public void Dispose()
-        {
-            Application.CloseAll(0);
-        }
-
-        RowsetTree ReadOrder(string strOrderId)
-        {
-            RowsetTree tree = new RowsetTree(m_app.RowsetTreeDefs["ORDERS"]);
-            Assert.Equal(0, new DataAccessDefault().LoadTransactionData(tree, new[] { strOrderId }));
-            return tree;
-        }
-
         [Fact]
         public void UtilBuildsWhereClausesKeysAndFieldStates()
         {
@@ -53,7 +39,7 @@ namespace DalteRia.Tests
             Assert.Equal("Order_x0020_Line", Util.XmlNameEncode("Order Line"));
             Assert.Equal(new[] { "ALFKI", "BONAP" }, (string[])Util.DeSerialize(Util.Serialize(new[] { "ALFKI", "BONAP" })));
 
-            RowsetTree tree = ReadOrder("3");
+            RowsetTree tree = ToolkitApp.ReadOrder(m_app, "3");
             Rowset lines = tree.RootRowset.GetChild(0, true, true);
             lines.SelectLine(1, true, false);
             RowsetTreeDefNode nodeLine = lines.Node;
@@ -148,7 +134,7 @@ namespace DalteRia.Tests
             lines.Fields["QTY"].Value = "2";
             Assert.Equal(0, access.SaveTransactionData(tree, true, out strMsg));
             Assert.Equal("", strMsg);
-            RowsetTree saved = ReadOrder("10");
+            RowsetTree saved = ToolkitApp.ReadOrder(m_app, "10");
             Assert.Equal(new[] { "4", "2" }, new[] { 0, 1 }.Select(i => saved.RootRowset.GetChild(0, true, false).Fields["QTY"].GetValue(i, false)));
             Assert.NotEqual("", saved.RootRowset.Fields["LASTUPD"].Value);
 
@@ -165,7 +151,7 @@ namespace DalteRia.Tests
                 Assert.Equal(0, other.Execute("INSERT INTO ORDERS VALUES (11, 'WOLZA', '2024/03/01', 'O', '2024/03/01 08:00:00')", SqlOptimization.None, out SqlCursor cursor));
                 cursor.Dispose();
                 other.Commit();
-                RowsetTree tree = ReadOrder("11");
+                RowsetTree tree = ToolkitApp.ReadOrder(m_app, "11");
                 using (var detector = new DataChangedDetector(tree, null, null))
                 {
                     int iChanged = 0;
@@ -207,7 +193,7 @@ namespace DalteRia.Tests
             Assert.Contains("Cannot match a field from RowsetDef 'CUSTOMER' with the Column : 'CUSTNO'",
                 Assert.Throws<ApplicationException>(() => check.IsReferencedBy(customer, "ORDERS", new[] { "CUSTNO" }, new[] { "ORDERID" }, out arrRefs)).Message);
 
-            RowsetTree tree = ReadOrder("3");
+            RowsetTree tree = ToolkitApp.ReadOrder(m_app, "3");
             Rowset lines = tree.RootRowset.GetChild(0, true, true);
             FieldDef custId = m_app.FieldDef("ORDER", "CUSTID");
             Assert.True(check.IsItemExist(tree.RootRowset, "CUSTOMER", new[] { "CUSTID" }, new[] { custId }));

@@ -112,27 +112,13 @@ namespace DalteRia.Tests
 
     /// <summary>Jobs 15 and 16: object graphs to and from rowset trees, and remote data access through them.</summary>
     [Collection("Runtime")]
-    public class ToolkitPocoTests : IDisposable
+    public class ToolkitPocoTests : ToolkitAppTests
     {
-        readonly DalteRia.Application m_app = ToolkitApp.Open();
-
-        public void Dispose()
-        {
-            DalteRia.Application.CloseAll(0);
-        }
-
-        RowsetTree ReadOrder(string strOrderId)
-        {
-            RowsetTree tree = new RowsetTree(m_app.RowsetTreeDefs["ORDERS"]);
-            Assert.Equal(0, new DataAccessDefault().LoadTransactionData(tree, new[] { strOrderId }));
-            return tree;
-        }
-
         [Fact]
         public void ObjectGraphsGoToAndFromRowsetTreesThroughGeneratedSerializers()
         {
             var ser = new FastPOCOSerializer();
-            RowsetTree tree = ReadOrder("3");
+            RowsetTree tree = ToolkitApp.ReadOrder(m_app, "3");
             ser.SaveRowsetTreeToObject(tree, null, PocoSaveOption.SaveWholeTree, out OrderSet set);
             Assert.Equal(new object[] { 3, "BONAP", new DateTime(2024, 2, 20) }, new object[] { set.rsORDER.fldORDERID, set.rsORDER.fldCUSTID, set.rsORDER.fldORDERDATE });
             Assert.Equal(new int?[] { 3, 6, 20 }, set.rsORDER.rsORDERLINE.Select(l => l.fldQTY));
