@@ -129,7 +129,7 @@ namespace DalteRia.Tests
             string extensions = VS("10.0", "Common7", "IDE", "Extensions");
 
             Assert.Contains("VS2013: The toolbox has been registred for FW4_0", Setup(true, "-i", "-oT"));
-            string package = Assert.Single(Directory.GetDirectories(extensions, "DalteRia.Elvirio.FW4_0.*"));
+            string package = Assert.Single(Directory.GetDirectories(extensions, "DalteRia.*.FW4_0.*"));
             Assert.Contains(@"ToolboxControlsInstaller\DalteRia.Toolkit, Version=8.3.0.0, Culture=neutral, PublicKeyToken=null]",
                             File.ReadAllText(Path.Combine(package, "DalteRia.Toolkit.pkgdef"), Encoding.Unicode));
             Assert.True(File.Exists(Path.Combine(package, "DalteRia.Toolkit.dll")));
