@@ -433,10 +433,10 @@ namespace DalteRia.Wizard
 				{
 					if (typedInstFolder.ProjectItems.Item(TYPED_INST_CONFIG_NAME) != null)
 					{
-						// FileNames is read through reflection with index 0, which gives the
+						// FileNames(short) is read through reflection with index 0, which gives the
 						// folder's path on disk.
 						strConfigFullPath = (string)typedInstFolder.GetType().InvokeMember(
-							"FileNames", global::System.Reflection.BindingFlags.GetProperty, null, typedInstFolder, new Object[] { 0 });
+							"FileNames", global::System.Reflection.BindingFlags.GetProperty, null, typedInstFolder, new Object[] { (short)0 });
 						strConfigFullPath = Path.Combine(strConfigFullPath, TYPED_INST_CONFIG_NAME);
 					}
 				}
