@@ -120,7 +120,19 @@ namespace DalteRia.Wizard
                 }
             }
 
-            if (!LaunchWizardUI())
+            // The answers saved by the dialog (Ctrl+Shift+Finish, ContextDictionary.SaveToFile)
+            // may stand for the person: the custom parameter WizardData names the .wdx file, and
+            // the steps are not shown.
+            string strWizardData;
+            if (replacementsDictionary.TryGetValue("WizardData", out strWizardData))
+            {
+                m_dictContext = ContextDictionary.LoadFromFile(strWizardData);
+                if (m_dictContext == null)
+                {
+                    throw new WizardCancelledException("Unable to read the wizard data " + strWizardData, null);
+                }
+            }
+            else if (!LaunchWizardUI())
             {
                 throw new WizardCancelledException("The wizard was cancelled", null);
             }

@@ -699,7 +699,9 @@ namespace DalteRia.Toolkit.CodeGen {
         obj != null
         && System.Attribute.IsDefined(obj.GetType(), typeof(CompilerGeneratedAttribute), false)
         && obj.GetType().IsGenericType
-        && obj.GetType().Name.Contains("AnonymousType")
+        // Roslyn and vbc name them <>f__AnonymousType0`1 and VB$AnonymousType_0`1; Mono's mcs,
+        // which compiles the templates, <>__AnonType0`1.
+        && (obj.GetType().Name.Contains("AnonymousType") || obj.GetType().Name.Contains("AnonType"))
         && (obj.GetType().Name.StartsWith("<>")
             || obj.GetType().Name.StartsWith("VB$"))
         && (obj.GetType().Attributes & TypeAttributes.NotPublic) == TypeAttributes.NotPublic);
