@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Resources;
 using DalteRia;
 using Xunit;
@@ -11,7 +10,7 @@ namespace DalteRia.Tests
     /// <summary>
     /// Job 1: the design-time application of the active project, as ControlUtil asks for it with its
     /// site. The site hands out the Visual Studio project item (service EnvDTE.ProjectItem) of a
-    /// project folder on disk, which DTEHelper walks by late binding.
+    /// project of the Visual Studio stand-in (stubs/VisualStudio), which DTEHelper walks by late binding.
     /// </summary>
     [Collection("Runtime")]
     public class RuntimeDesignTests : IDisposable
@@ -24,14 +23,17 @@ namespace DalteRia.Tests
             Directory.Delete(m_strRoot, true);
         }
 
-        string MakeProject(string strName, bool bWithInfo)
+        /// <summary>A project of the Visual Studio stand-in with Form1.cs and, if asked, its DalteRiaInfo.resx.</summary>
+        EnvDTE.ProjectItem MakeProject(string strName, bool bWithInfo)
         {
+            VisualStudio.Project project = new VisualStudio.Solution(m_strRoot).AddProject(strName, ".csproj");
             string strDir = Path.Combine(m_strRoot, strName);
             Directory.CreateDirectory(Path.Combine(strDir, "App_GlobalResources"));
             File.WriteAllText(Path.Combine(strDir, "Form1.cs"), "");
             if (bWithInfo)
             {
-                using (ResXResourceWriter writer = new ResXResourceWriter(Path.Combine(strDir, "App_GlobalResources", "DalteRiaInfo.resx")))
+                string strResx = Path.Combine(strDir, "App_GlobalResources", "DalteRiaInfo.resx");
+                using (ResXResourceWriter writer = new ResXResourceWriter(strResx))
                 {
                     writer.AddResource("PrgName", "ORDERENTRY");
                     writer.AddResource("SysName", "SALES");
@@ -41,14 +43,15 @@ namespace DalteRia.Tests
                     writer.AddResource("Language", ((int)LanguageCode.English).ToString());
                     writer.AddResource("DataConnName", "SALESDATA");
                 }
+                project.ProjectItems.AddFromFile(strResx);
             }
-            return strDir;
+            return VisualStudio.Automation.Face<EnvDTE.ProjectItem>(project.ProjectItems.AddFromFile(Path.Combine(strDir, "Form1.cs")));
         }
 
         [Fact]
         public void DesignApplicationComesFromTheProjectsDalteRiaInfoAndIsResetWithoutIt()
         {
-            DesignSite site = new DesignSite(new DteItem(Path.Combine(MakeProject("WithInfo", true), "Form1.cs"), null));
+            DesignSite site = new DesignSite(MakeProject("WithInfo", true));
 
             Application app = Application.GetApplicationForDesign(site);
 
@@ -57,7 +60,7 @@ namespace DalteRia.Tests
             Assert.Equal(LanguageCode.English, app.LanguageCode);
             Assert.Same(app, Application.GetApplicationForDesign(site));
 
-            DesignSite siteWithout = new DesignSite(new DteItem(Path.Combine(MakeProject("WithoutInfo", false), "Form1.cs"), null));
+            DesignSite siteWithout = new DesignSite(MakeProject("WithoutInfo", false));
 
             Assert.Null(Application.GetApplicationForDesign(siteWithout));
             Assert.False(app.IsProgramStarted());
@@ -81,60 +84,5 @@ namespace DalteRia.Tests
         {
             return serviceType.FullName == "EnvDTE.ProjectItem" ? m_projectItem : null;
         }
-    }
-
-    /// <summary>
-    /// A project (a folder) or one of its items (a file or folder) with the members Visual Studio's
-    /// automation model offers, called by name: Name, ContainingProject, ProjectItems, Properties.
-    /// </summary>
-    public class DteItem
-    {
-        readonly string m_strPath;
-        readonly DteItem m_project;
-
-        public DteItem(string strPath, DteItem project) { m_strPath = strPath; m_project = project; }
-
-        public string Name { get { return Path.GetFileName(m_strPath); } }
-        public DteItem ContainingProject { get { return m_project ?? new DteItem(Path.GetDirectoryName(m_strPath), null); } }
-        public DteItems ProjectItems { get { return Directory.Exists(m_strPath) ? new DteItems(m_strPath, m_project ?? this) : null; } }
-        public DteProperties Properties { get { return new DteProperties(m_strPath); } }
-    }
-
-    /// <summary>The items of a folder: Count, and Item by name or by index from 1.</summary>
-    public class DteItems
-    {
-        readonly string[] m_arrPaths;
-        readonly DteItem m_project;
-
-        public DteItems(string strDir, DteItem project)
-        {
-            m_arrPaths = Directory.GetFileSystemEntries(strDir).OrderBy(p => p).ToArray();
-            m_project = project;
-        }
-
-        public int Count { get { return m_arrPaths.Length; } }
-
-        public DteItem Item(object index)
-        {
-            string strPath = index is int ? m_arrPaths[(int)index - 1]
-                : m_arrPaths.FirstOrDefault(p => string.Equals(Path.GetFileName(p), (string)index, StringComparison.OrdinalIgnoreCase));
-            return strPath == null ? null : new DteItem(strPath, m_project);
-        }
-    }
-
-    public class DteProperties
-    {
-        readonly string m_strPath;
-
-        public DteProperties(string strPath) { m_strPath = strPath; }
-
-        public DteProperty Item(object name) { return (string)name == "FullPath" ? new DteProperty(m_strPath) : null; }
-    }
-
-    public class DteProperty
-    {
-        public DteProperty(object value) { Value = value; }
-
-        public object Value { get; set; }
     }
 }
