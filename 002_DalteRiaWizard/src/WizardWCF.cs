@@ -108,7 +108,7 @@ namespace DalteRia.Wizard
         {
             return new[]
         {
-            new WizardWPFContext("Elvirio.WCF", "WCF")
+            new WizardWCFContext("Elvirio.WCF", "WCF")
         };
         }
 

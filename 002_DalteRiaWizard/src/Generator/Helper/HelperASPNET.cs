@@ -125,7 +125,7 @@ namespace DalteRia.Wizard.Generator.Helper
                 // Here the closing tag name is spelled differently from the opening tag name.
                 case ASPNetFldCtlTypeE.sdFldCalendar:
                     strResult = "<" + strCtlPrefix + ":FldCalendar" +
-                        BuildFieldControlBody(fldDef, eCtlType, "fld") + "></" + strCtlPrefix + ":FldCalender>";
+                        BuildFieldControlBody(fldDef, eCtlType, "fld") + "></" + strCtlPrefix + ":FldCalendar>";
                     break;
                 case ASPNetFldCtlTypeE.sdFldCheckBox:
                     strResult = "<" + strCtlPrefix + ":FldCheckBox" +

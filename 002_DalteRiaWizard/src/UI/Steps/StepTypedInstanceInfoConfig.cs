@@ -121,7 +121,7 @@ namespace DalteRia.Wizard.UI.Steps
 
             // Any value, true or false, adds this entry.
             if (m_bForceSecondTierNamespace.HasValue)
-                ListOfControlToDisable.Add("txtSeconTierNamespace");
+                ListOfControlToDisable.Add("txtSecondTierNamespace");
         }
         #endregion
     }
