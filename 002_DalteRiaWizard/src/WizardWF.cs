@@ -117,7 +117,7 @@ namespace DalteRia.Wizard
             }
             else
             {
-                throw new NotSupportedException("WizardRunKind.AsMultiProject");
+                throw new NotSupportedException("WizardRunKind.AsNewProject");
             }
 
             // Add throws on a duplicate key, so each entry may be added only once per run into

@@ -116,7 +116,7 @@ namespace DalteRia.Wizard
             }
             else
             {
-                throw new NotSupportedException("WizardRunKind.AsMultiProject");
+                throw new NotSupportedException("WizardRunKind.AsNewProject");
             }
 
             m_dictContext.Add(StepIntroConfig.StepDicEntryName, new StepIntroConfig("Windows Presentation Foundation"));
