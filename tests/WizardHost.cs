@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DalteRia.Wizard.UI.Engine;
-using Microsoft.Win32;
 
 namespace DalteRia.Tests
 {
@@ -13,12 +12,11 @@ namespace DalteRia.Tests
     /// Runs a .vstemplate's wizard as VSHost.exe does (VisualStudio.Program.Run) over a solution
     /// folder of its own, and answers the wizard's dialog as a person would: each step shown is
     /// noted, handed to the test's answer for its type, then Next or Finish is clicked. Message
-    /// boxes are noted and closed. The install folder (HKLM InstallDir) is this folder, where the
-    /// build lays out the templates and the framework assemblies, as setup.exe -i -oR would.
+    /// boxes are noted and closed. The install folder is this folder, setup's base folder, where the
+    /// build lays out the templates and the framework assemblies: setup.exe -i -oR registers it.
     /// </summary>
     public sealed class WizardHost : IDisposable
     {
-        const string InstallDirKey = @"SOFTWARE\Elvirio SQL\Rep++studio\08.00.000\InstallDir";
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
         public readonly string SolutionFolder = Path.Combine(Path.GetTempPath(), "vshost-" + Guid.NewGuid().ToString("N"));
@@ -33,8 +31,10 @@ namespace DalteRia.Tests
 
         public WizardHost()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallDirKey))
-                key.SetValue("", Bin);
+            string strOutput;
+            Directory.CreateDirectory(SolutionFolder);
+            if (SetupRunner.Run("setup.exe", null, SolutionFolder, out strOutput, "-i", "-oR") != 0)
+                throw new InvalidOperationException(strOutput);
             Dte = new VisualStudio.Dte(SolutionFolder);
         }
 
