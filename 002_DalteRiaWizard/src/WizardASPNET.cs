@@ -114,6 +114,7 @@ namespace DalteRia.Wizard
             m_dictContext.Add("StepIntroConfig", new StepIntroConfig("ASPNET"));
             m_dictContext.Add("StepTypedInstanceInfoConfig", new StepTypedInstanceInfoConfig());
             m_dictContext.Add("StepRowsetTreeSelectConfig", rowsetSelectWOMenuConfig);
+            m_dictContext.Add(StepEDMXInfoConfig.StepDicEntryName, new StepConfigBase());
             m_dictContext.Add(ContextDicEntryName.TemplateInfoEntry, infoTemplate);
             // Starts with an empty typed-instance info that the wizard steps fill in.
             m_dictContext.Add(ContextDicEntryName.TypedInstanceGenInfoEntry, new InfoTI(null));

@@ -129,6 +129,7 @@ namespace DalteRia.Wizard
             m_dictContext.Add("StepIntroConfig", new StepIntroConfig("MVC"));
             m_dictContext.Add("StepTypedInstanceInfoConfig", new StepTypedInstanceInfoConfig());
             m_dictContext.Add("StepRowsetTreeSelectConfig", rowsetSelectWOMenuConfig);
+            m_dictContext.Add(StepEDMXInfoConfig.StepDicEntryName, new StepConfigBase());
             m_dictContext.Add(ContextDicEntryName.TemplateInfoEntry, infoTemplate);
             m_dictContext.Add(ContextDicEntryName.TypedInstanceGenInfoEntry, new InfoTI(null));
             m_dictContext.Add(ContextDicEntryName.LanguageEntry, Language);

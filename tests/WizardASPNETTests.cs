@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DalteRia.Tests
+{
+    /// <summary>Job 4: the ASP.NET wizard run by the host, as a new item and as a new project.</summary>
+    [Collection("Runtime")]
+    public class WizardASPNETTests
+    {
+        [Fact]
+        public void NewItemWritesAPageForEachNodeAndTheSiteConfigurationNewProjectThePageOfTheRowset()
+        {
+            using (WizardHost host = new WizardHost())
+            {
+                bool bStoppedWithoutTree = false;
+                host.Answers["StepDalteRiaConnect"] = step =>
+                {
+                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
+                    WizardHost.Type(step, "cboSystem", "SALES");
+                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
+                    WizardHost.Type(step, "cboUser", "ADMIN");
+                    WizardHost.Type(step, "txtPassword", "admin");
+                };
+                host.Answers["StepRowsetTreeSelect"] = step =>
+                {
+                    bStoppedWithoutTree = !WizardHost.CanGoOn && WizardHost.Header == "Rowset tree";
+                    WizardHost.Type(step, "cboRowsetTree", "ORDERS");
+                };
+
+                host.Run(WizardHost.Template("DalteRiaASPNET_CS"), "Default.aspx", "Web");
+
+                Assert.Equal("", string.Join("\n", host.Failures.Concat(host.Messages)));
+                Assert.True(bStoppedWithoutTree);
+                string strPage = File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Order.aspx"));
+                Assert.Contains("<rep:FldLabel id=\"lblORDERDATE\" runat=\"server\" FieldFullName=\"ORDER.ORDERDATE\"></rep:FldLabel>", strPage);
+                Assert.Contains("<rep:FldRadioButtonList id=\"fldSTATUS\" runat=\"server\" FieldFullName=\"ORDER.STATUS\"></rep:FldRadioButtonList>", strPage);
+                Assert.Contains("<add key=\"PrgName\" value=\"ORDERENTRY\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Web.config")));
+                Assert.Contains("<Compile Include=\"OrderLine.aspx.cs\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Web.csproj")));
+
+                // The project template: a page for the rowset chosen instead of a tree.
+                host.Steps.Clear();
+                host.Answers["StepRowsetTreeSelect"] = step =>
+                {
+                    WizardHost.Find<RadioButton>(step, "radRowset").Checked = true;
+                    WizardHost.Type(step, "cboRowset", "CUSTOMER");
+                };
+                host.Run(WizardHost.Template("DalteRiaASPNETApp_VB"), "Customers");
+
+                Assert.Equal("", string.Join("\n", host.Failures.Concat(host.Messages)));
+                Assert.Contains("Inherits=\"CustomerPage\"", File.ReadAllText(Path.Combine(host.SolutionFolder, "Customers", "Customer.aspx")));
+                Assert.Contains("<Compile Include=\"Customer.aspx.vb\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Customers", "Customers.vbproj")));
+            }
+        }
+    }
+}
