@@ -92,6 +92,13 @@ namespace DalteRia.Tests
 
         public static string Header { get { return Find<Label>(Engine, "lblHeader").Text; } }
 
+        /// <summary>Clicks Next or Finish, whichever the dialog shows.</summary>
+        public static void GoOn()
+        {
+            Button next = Find<Button>(Engine, "butNext");
+            (next.Visible ? next : Find<Button>(Engine, "butFinish")).PerformClick();
+        }
+
         /// <summary>Puts a text into a field as typed: a list's item of that text is selected.</summary>
         public static void Type(Control step, string strName, string strText)
         {
