@@ -56,14 +56,11 @@ namespace DalteRia.Wizard
         {
             bool dialogResult;
 
-            // The typed-instance step config exists only in project mode; in item mode the key is
-            // absent and the step runs without it.
-            if (m_runKind == Microsoft.VisualStudio.TemplateWizard.WizardRunKind.AsNewProject)
-            {
-                StepTypedInstanceInfoConfig typeInstanceInfoConfig = new StepTypedInstanceInfoConfig();
-                typeInstanceInfoConfig.ForceListOfItems = true;
-                m_dictContext.Add("StepTypedInstanceInfoConfig", typeInstanceInfoConfig);
-            }
+            // The typed-instance and POCO steps keep the rowset trees and rowsets chosen in the
+            // selection step, in item mode as in project mode.
+            StepTypedInstanceInfoConfig typeInstanceInfoConfig = new StepTypedInstanceInfoConfig();
+            typeInstanceInfoConfig.ForceListOfItems = true;
+            m_dictContext.Add("StepTypedInstanceInfoConfig", typeInstanceInfoConfig);
 
             m_dictContext.Add("StepIntroConfig", new StepIntroConfig(Translations.Intro_DescriptionTI, true));
             m_dictContext.Add(ContextDicEntryName.LanguageEntry, Language);
