@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DalteRia.Wizard.UI.Engine;
 
@@ -26,8 +27,14 @@ namespace DalteRia.Tests
         public readonly VisualStudio.Dte Dte;
         public bool Keep;
         public Dictionary<string, Action<Control>> Answers = new Dictionary<string, Action<Control>>();
+        /// <summary>The button a message box is answered with, from its text; null closes it.</summary>
+        public Func<string, string> Reply = strText => null;
+        /// <summary>The file name typed into the save dialog.</summary>
+        public string SaveAs;
         Control m_lastStep;
+        Form m_lastDialog;
         int m_iTicksOnStep;
+        bool m_bAnswering;
 
         public WizardHost()
         {
@@ -54,10 +61,15 @@ namespace DalteRia.Tests
 
         public void Run(string strTemplate, string strName, string strProject = null, Dictionary<string, string> custom = null)
         {
+            // Two timers: a timer's tick is not called again while it runs, as when a step's
+            // answer opens a dialog over the wizard's.
             using (Timer timer = new Timer { Interval = 100 })
+            using (Timer dialogs = new Timer { Interval = 100 })
             {
-                timer.Tick += delegate { Drive(); };
+                timer.Tick += delegate { DriveSteps(); };
+                dialogs.Tick += delegate { DriveDialogs(); };
                 timer.Start();
+                dialogs.Start();
                 try
                 {
                     VisualStudio.Program.Run(strTemplate, Dte, strName, strProject, "4.8", custom ?? new Dictionary<string, string>());
@@ -99,6 +111,37 @@ namespace DalteRia.Tests
             (next.Visible ? next : Find<Button>(Engine, "butFinish")).PerformClick();
         }
 
+        static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, int keycode, bool press, IntPtr delay);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+
+        /// <summary>
+        /// Presses (or lets go) Ctrl and Shift on the X server's keyboard, the pointer over the
+        /// wizard's dialog, which gets the keys; once pressed, returns when the dialog has seen
+        /// them. The steps go on once they are let go.
+        /// </summary>
+        public static void HoldCtrlShift(bool bDown)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            System.Drawing.Point point = Engine.PointToScreen(new System.Drawing.Point(20, 20));
+            XTestFakeMotionEvent(display, -1, point.X, point.Y, IntPtr.Zero);
+            foreach (int iKeysym in new[] { 0xffe3, 0xffe1 })
+                XTestFakeKeyEvent(display, XKeysymToKeycode(display, (IntPtr)iKeysym), bDown, IntPtr.Zero);
+            XCloseDisplay(display);
+            for (int i = 0; i < 100 && bDown && Control.ModifierKeys != (Keys.Control | Keys.Shift); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
         /// <summary>Puts a text into a field as typed: a list's item of that text is selected.</summary>
         public static void Type(Control step, string strName, string strText)
         {
@@ -110,18 +153,53 @@ namespace DalteRia.Tests
                 ctl.Text = strText;
         }
 
-        void Drive()
+        /// <summary>The dialog over the wizard's, if one is shown.</summary>
+        static Form Dialog
         {
-            // Another dialog over the wizard's (a message box, a clash list) is noted and closed.
-            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+            get { return System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is WizUIEngine) && f.Visible); }
+        }
+
+        void DriveDialogs()
+        {
+            // A dialog over the wizard's is noted: a message box is answered by Reply (closed
+            // when it gives no button), the save dialog is given SaveAs, others (a clash list) are
+            // noted with their lists and closed.
+            Form form = Dialog;
+            if (form != null && form != m_lastDialog)
             {
-                if (form is WizUIEngine || !form.Visible)
-                    continue;
+                m_lastDialog = form;
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                Messages.Add(text != null ? (string)text.GetValue(form) : form.GetType().Name + ": " + form.Text);
+                List<Control> controls = All(form).ToList();
+                if (text != null)
+                {
+                    Messages.Add((string)text.GetValue(form));
+                    string strButton = Reply((string)text.GetValue(form));
+                    if (strButton != null)
+                    {
+                        controls.OfType<Button>().First(b => b.Text.Replace("&", "") == strButton).PerformClick();
+                        return;
+                    }
+                }
+                else if (form.Text == "Save As" && SaveAs != null)
+                {
+                    controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = SaveAs;
+                    controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                    return;
+                }
+                else
+                {
+                    Messages.Add(form.GetType().Name + ": " + form.Text + string.Concat(controls.OfType<ListView>().SelectMany(lv => lv.Items.Cast<ListViewItem>())
+                        .Select(item => "\n" + string.Join(" ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text)))));
+                }
                 form.Close();
-                return;
             }
+        }
+
+        void DriveSteps()
+        {
+            // While a step is answered, or a dialog is over the wizard's, the steps wait.
+            if (m_bAnswering || Dialog != null || Control.ModifierKeys != Keys.None)
+                return;
             WizUIEngine engine = Engine;
             if (engine == null || !engine.Visible)
                 return;
@@ -137,7 +215,17 @@ namespace DalteRia.Tests
                     Steps.Add(step.GetType().Name);
                     Action<Control> answer;
                     if (Answers.TryGetValue(step.GetType().Name, out answer))
-                        answer(step);
+                    {
+                        m_bAnswering = true;
+                        try
+                        {
+                            answer(step);
+                        }
+                        finally
+                        {
+                            m_bAnswering = false;
+                        }
+                    }
                 }
                 Button next = Find<Button>(engine, "butNext");
                 Button go = next.Visible ? next : Find<Button>(engine, "butFinish");

@@ -40,15 +40,16 @@ namespace VisualStudio
             {
                 Dictionary<string, string> options = new Dictionary<string, string>();
                 Dictionary<string, string> custom = new Dictionary<string, string>();
-                foreach (string strArg in args.Where(a => a.StartsWith("-") && a.Length > 3 && a[2] == ':'))
+                foreach (string strArg in args.Where(a => a.StartsWith("-") && a.IndexOf(':') > 1))
                 {
-                    if (strArg[1] == 'P' && strArg.IndexOf('=') > 3)
-                        custom[strArg.Substring(3, strArg.IndexOf('=') - 3)] = strArg.Substring(strArg.IndexOf('=') + 1);
+                    string strOption = strArg.Substring(1, strArg.IndexOf(':') - 1), strValue = strArg.Substring(strArg.IndexOf(':') + 1);
+                    if (strOption == "P" && strValue.IndexOf('=') > 0)
+                        custom[strValue.Substring(0, strValue.IndexOf('='))] = strValue.Substring(strValue.IndexOf('=') + 1);
                     else
-                        options[strArg.Substring(1, 1)] = strArg.Substring(3);
+                        options[strOption] = strValue;
                 }
                 string strAnswers;
-                if (options.TryGetValue("w", out strAnswers))
+                if (options.TryGetValue("wdx", out strAnswers))
                     custom["WizardData"] = Path.GetFullPath(strAnswers);
                 string strProject, strFramework;
                 options.TryGetValue("p", out strProject);

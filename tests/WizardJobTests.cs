@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DalteRia.Toolkit.CodeGen;
+using DalteRia.Wizard;
+using Xunit;
+
+namespace DalteRia.Tests
+{
+    /// <summary>Jobs 8 to 11, which every wizard shares: the template editor's contexts, the saved answers, the name clash check and the replacing mode.</summary>
+    [Collection("Runtime")]
+    public class WizardJobTests
+    {
+        [Fact]
+        public void EachWizardsEditorContextCollectsTheGeneratedFilesInMemory()
+        {
+            string strDir = Path.Combine(Path.GetTempPath(), "wizedit-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(strDir);
+            try
+            {
+                File.WriteAllText(Path.Combine(strDir, "Main.templ"), "<~ TemplateParser.GenerateFile(\"Part.templ\", \"Part.txt\"); ~>");
+                File.WriteAllText(Path.Combine(strDir, "Part.templ"), "<~= Info.GetType().Name ~> <~= Helpers.GetType().Name ~>");
+                // Each wizard's contexts hand out a parser over the wizard's own info and helpers,
+                // without Visual Studio; the files a template writes are kept in the list.
+                foreach (Type type in typeof(IEditableWizard).Assembly.GetTypes().Where(t => typeof(IEditableWizard).IsAssignableFrom(t) && !t.IsInterface))
+                {
+                    string strKind = type.Name.Substring("Wizard".Length);
+                    foreach (EditableWizardContext context in ((IEditableWizard)Activator.CreateInstance(type)).GetCompilationContexts())
+                    {
+                        var list = new List<ResultInfo>();
+                        object[] arrParams;
+                        TemplateParserBase parser = context.CreateTemplateParser(null, false, list, out arrParams);
+                        string strError;
+                        parser.GenerateTemplate(Path.Combine(strDir, "Main.templ"), out strError);
+                        Assert.Null(strError);
+                        ResultInfo result = Assert.Single(list);
+                        Assert.Equal("Part.txt", result.FileName);
+                        Assert.Equal("InfoContainer" + strKind + " HelperContainer" + strKind, result.Content);
+                    }
+                }
+                Assert.Empty(Directory.GetFiles(strDir, "*.txt"));
+            }
+            finally
+            {
+                Directory.Delete(strDir, true);
+            }
+        }
+
+        [Fact]
+        public void AnswersSavedByTheDialogRunTheWizardAgainWithoutIt()
+        {
+            using (WizardHost host = new WizardHost())
+            {
+                bool bKeptOpen = false;
+                host.Answers["StepDalteRiaConnect"] = step =>
+                {
+                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
+                    WizardHost.Type(step, "cboSystem", "SALES");
+                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
+                    WizardHost.Type(step, "cboUser", "ADMIN");
+                    WizardHost.Type(step, "cboLanguage", "English");
+                    WizardHost.Type(step, "txtPassword", "admin");
+                };
+                host.Answers["StepRowsetTreeSelect"] = step =>
+                {
+                    WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
+                    WizardHost.Type(step, "cboRowsetTree", "ORDERS");
+                };
+                // Ctrl+Shift+Finish saves the answers and leaves the dialog open; Finish ends it.
+                host.SaveAs = Path.Combine(host.SolutionFolder, "Orders.wdx");
+                host.Answers["StepReplacingMode"] = step =>
+                {
+                    WizardHost.HoldCtrlShift(true);
+                    WizardHost.GoOn();
+                    WizardHost.HoldCtrlShift(false);
+                    bKeptOpen = WizardHost.Engine != null && WizardHost.Engine.Visible;
+                };
+
+                host.Run(WizardHost.Template("DalteRiaWF_CS"), "Orders.cs", "Sales");
+
+                Assert.Equal("", string.Join("\n", host.Failures.Concat(host.Messages)));
+                Assert.True(bKeptOpen);
+                string strSaved = Path.Combine(host.SolutionFolder, "Sales_Orders.wdx");
+                string strReplay = Path.Combine(host.SolutionFolder, "replay");
+                string strOutput;
+                Assert.True(SetupRunner.Run("VSHost.exe", null, host.SolutionFolder, out strOutput,
+                    WizardHost.Template("DalteRiaWF_CS"), strReplay, "Orders.cs", "-p:Sales", "-wdx:" + strSaved) == 0, strOutput);
+                Assert.Contains("  OrderLineForm.Designer.cs", strOutput);
+                Assert.Equal(File.ReadAllText(Path.Combine(host.SolutionFolder, "Sales", "OrderLineForm.Designer.cs")),
+                    File.ReadAllText(Path.Combine(strReplay, "Sales", "OrderLineForm.Designer.cs")));
+            }
+        }
+    }
+}
