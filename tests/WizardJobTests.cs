@@ -13,6 +13,25 @@ namespace DalteRia.Tests
     [Collection("Runtime")]
     public class WizardJobTests
     {
+        /// <summary>The program ORDERENTRY of the system SALES, and its rowset tree ORDERS.</summary>
+        static void AnswerOrders(WizardHost host)
+        {
+            host.Answers["StepDalteRiaConnect"] = step =>
+            {
+                WizardHost.Type(step, "cboConnection", "REPOSITORY");
+                WizardHost.Type(step, "cboSystem", "SALES");
+                WizardHost.Type(step, "cboProgram", "ORDERENTRY");
+                WizardHost.Type(step, "cboUser", "ADMIN");
+                WizardHost.Type(step, "cboLanguage", "English");
+                WizardHost.Type(step, "txtPassword", "admin");
+            };
+            host.Answers["StepRowsetTreeSelect"] = step =>
+            {
+                WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
+                WizardHost.Type(step, "cboRowsetTree", "ORDERS");
+            };
+        }
+
         [Fact]
         public void EachWizardsEditorContextCollectsTheGeneratedFilesInMemory()
         {
@@ -54,20 +73,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bKeptOpen = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "cboLanguage", "English");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
-                host.Answers["StepRowsetTreeSelect"] = step =>
-                {
-                    WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
-                    WizardHost.Type(step, "cboRowsetTree", "ORDERS");
-                };
+                AnswerOrders(host);
                 // Ctrl+Shift+Finish saves the answers and leaves the dialog open; Finish ends it.
                 host.SaveAs = Path.Combine(host.SolutionFolder, "Orders.wdx");
                 host.Answers["StepReplacingMode"] = step =>
@@ -90,6 +96,62 @@ namespace DalteRia.Tests
                 Assert.Contains("  OrderLineForm.Designer.cs", strOutput);
                 Assert.Equal(File.ReadAllText(Path.Combine(host.SolutionFolder, "Sales", "OrderLineForm.Designer.cs")),
                     File.ReadAllText(Path.Combine(strReplay, "Sales", "OrderLineForm.Designer.cs")));
+            }
+        }
+
+        [Fact]
+        public void NameClashesOfTheTypedInstancesAreListedAndHoldTheStep()
+        {
+            using (WizardHost host = new WizardHost())
+            {
+                bool bHeld = false;
+                AnswerOrders(host);
+                // A field property prefix that makes no identifier: each field's property clashes.
+                host.Answers["StepTypedInstanceInfo"] = step =>
+                {
+                    WizardHost.Type(step, "txtPrefixFldProp", "1");
+                    WizardHost.GoOn();
+                    bHeld = WizardHost.Header == "Typed instances";
+                    WizardHost.Type(step, "txtPrefixFldProp", "fld");
+                };
+
+                host.Run(WizardHost.Template("DalteRiaWPF_CS"), "Orders.xaml", "Sales");
+
+                Assert.Empty(host.Failures);
+                Assert.True(bHeld);
+                string strClashes = Assert.Single(host.Messages);
+                Assert.StartsWith("DisplayClashDlg: ", strClashes);
+                Assert.Contains("\nTypedRowsetBase.1CUSTID CUSTOMER.CUSTID TIFieldProperty Language\n", strClashes);
+                Assert.Contains("\nTypedRowsetBase.1PRICE ORDERLINE.PRICE TIFieldProperty Language", strClashes);
+                Assert.True(File.Exists(Path.Combine(host.SolutionFolder, "Sales", "OrderWindow.xaml")));
+            }
+        }
+
+        [Fact]
+        public void FilesThatExistAreReplacedOrKeptAsTheUserAnswers()
+        {
+            using (WizardHost host = new WizardHost())
+            {
+                AnswerOrders(host);
+                host.Run(WizardHost.Template("DalteRiaWPF_CS"), "Orders.xaml", "Sales");
+                string strOrder = Path.Combine(host.SolutionFolder, "Sales", "OrderWindow.xaml.cs");
+                string strLine = Path.Combine(host.SolutionFolder, "Sales", "OrderLineWindow.xaml.cs");
+                string strGenerated = File.ReadAllText(strOrder);
+                File.AppendAllText(strOrder, "// changed by hand");
+                File.AppendAllText(strLine, "// changed by hand");
+
+                // Asked before a file is replaced: yes for the order's window, no for its lines';
+                // the files left as generated are not asked about.
+                host.Answers["StepDalteRiaConnect"] = step => WizardHost.Type(step, "txtPassword", "admin");
+                host.Answers["StepReplacingMode"] = step => WizardHost.Find<RadioButton>(step, "radAsk").Checked = true;
+                host.Reply = strText => strText.Contains(strOrder) ? "Yes" : "No";
+                host.Run(WizardHost.Template("DalteRiaWPF_CS"), "Orders.xaml", "Sales");
+
+                Assert.Empty(host.Failures);
+                Assert.Equal(2, host.Messages.Count);
+                Assert.Contains(strLine, host.Messages.Single(m => !m.Contains(strOrder)));
+                Assert.Equal(strGenerated, File.ReadAllText(strOrder));
+                Assert.EndsWith("// changed by hand", File.ReadAllText(strLine));
             }
         }
     }
