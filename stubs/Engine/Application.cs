@@ -75,38 +75,18 @@ namespace DalteRia
                 app.CloseProgram();
         }
 
-        public static Application CreateFromRes(LanguageCode eLanguage, Application appOld)
-        {
-            return CreateFromRes(eLanguage, appOld, null);
-        }
-
         /// <summary>The application of the configured program: appOld when it is that program, else a
         /// new one; null when no program is configured.</summary>
-        public static Application CreateFromRes(LanguageCode eLanguage, Application appOld, ProgStartingEventHandler delProgStarting)
+        public static Application CreateFromRes(LanguageCode eLanguage, Application appOld)
         {
-            return Module1.Native_Application_CreateFromRes(eLanguage, appOld, delProgStarting);
+            return Module1.Native_Application_CreateFromRes(eLanguage, appOld, null);
         }
 
         public static Application GetApplicationForDesign() { return Module1.Native_Application_GetApplicationForDesign(); }
 
-        public static Application GetApplicationForDesign(ISite site) { return GetApplicationForDesign((IServiceProvider)site, false); }
-
-        public static Application GetApplicationForDesign(IServiceProvider sp) { return GetApplicationForDesign(sp, false); }
-
         /// <summary>The design-time application: the thread's started application, else the configured
         /// program, started and announced to the registered controls.</summary>
-        public static Application GetApplicationForDesign(IServiceProvider sp, bool bWPF)
-        {
-            return Module1.Native_Application_GetApplicationForDesign(sp, bWPF);
-        }
-
-        /// <summary>The thread's application when there is one, else a new one for that program.</summary>
-        public static Application OpenFromPool(string strSysName, string strPrgName, string strConnectName, string strDataConnectName, string strUserName,
-            string strPassword, LanguageCode eLanguage, int iOpt, int iTimeToLive, int iWaitTime, ref bool bNew, ProgStartingEventHandler delProgStarting)
-        {
-            return Module1.Native_Application_OpenFromPool(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage,
-                iOpt, iTimeToLive, iWaitTime, ref bNew, delProgStarting);
-        }
+        public static Application GetApplicationForDesign(ISite site) { return Module1.Native_Application_GetApplicationForDesign(site); }
 
         /// <summary>Closes every application of the process; true when all are closed.</summary>
         public static bool CloseAll(int iTimeOut)
