@@ -309,8 +309,6 @@ internal partial class Module1
     /// <summary>A ghost form: the engine's form behind the fields of one window.</summary>
     class NativeForm
     {
-        public IntPtr m_hwndParent;
-        public uint m_uFlags;
         public IntPtr m_hActiveFld;
     }
 
@@ -337,9 +335,7 @@ internal partial class Module1
 
     internal static unsafe void * FormCreateGhostFormExP(void * hwndParent, uint uFlags)
     {
-        NativeForm form = new NativeForm { m_hwndParent = (IntPtr)hwndParent, m_uFlags = uFlags };
-
-        return (void *)GCHandle.ToIntPtr(GCHandle.Alloc(form));
+        return (void *)GCHandle.ToIntPtr(GCHandle.Alloc(new NativeForm()));
     }
 
     internal static unsafe int FormDelFormF(_FormS * hForm)

@@ -11,7 +11,6 @@ using System.Windows.Forms;
 internal partial class Module1
 {
     internal const int WM_SETFOCUS = 0x0007;
-    internal const int WM_SETTEXT = 0x000C;
     internal const int WM_GETTEXT = 0x000D;
     internal const int WM_GETTEXTLENGTH = 0x000E;
     internal const int WM_SETFONT = 0x0030;
@@ -102,10 +101,6 @@ internal partial class Module1
 
         switch (iMsg)
         {
-            case WM_SETTEXT:
-                ctl.Text = new string((char *)lParam);
-                iResult = 1;
-                break;
             case WM_GETTEXTLENGTH:
                 iResult = ctl.Text.Length;
                 break;
