@@ -34,16 +34,6 @@ namespace DalteRia.Internal
         public string RowsetName { get { return m_strRowsetName; } set { m_strRowsetName = value ?? ""; } }
         public string FieldName { get { return m_strFldName; } set { m_strFldName = value ?? ""; } }
         public CtlType ControlType { get { return m_eCtlType; } set { m_eCtlType = value; } }
-        public BorderStyle BorderStyle { get { return m_eBorder; } set { m_eBorder = value; } }
-        public ScrollBars ScrollBars { get { return m_eScrollBars; } set { m_eScrollBars = value; } }
-        public bool AutoHScroll { get { return m_bAutoHScroll; } set { m_bAutoHScroll = value; } }
-        public bool AutoVScroll { get { return m_bAutoVScroll; } set { m_bAutoVScroll = value; } }
-        public bool LeftText { get { return m_bLeftText; } set { m_bLeftText = value; } }
-        public bool ShowSelection { get { return m_bShowSelection; } set { m_bShowSelection = value; } }
-        public bool MultipleLines { get { return m_bMultipleLines; } set { m_bMultipleLines = value; } }
-        public bool AutoDropDown { get { return m_bAutoDropDown; } set { m_bAutoDropDown = value; } }
-        public ComboBoxStyle ComboType { get { return m_eComboType; } set { m_eComboType = value; } }
-        public HorizontalAlignment Alignment { get { return m_eAlignment; } set { m_eAlignment = value; } }
 
         /// <summary>
         /// The field's definition in the application of this thread; null while there is none or the
