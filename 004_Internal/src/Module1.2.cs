@@ -25,9 +25,6 @@ internal partial class Module1
             throw new global::DalteRia.OtherErrException("The same login failed less than 5 seconds ago: " + strSysName + "." + strPrgName + " on " + strConnectName + ".", 1, 0);
         }
 
-        // Message boxes the engine shows while opening are collected for GetErrorExtraInfo.
-        RedirectMsgBox.GetRedirectP(true);
-
         int iErr = RDOpenAppF(papp, strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage, iOpt, iTimeToLive, iWaitTime, pProgStartingV);
         if (iErr != 0)
         {
