@@ -21,17 +21,28 @@ namespace DalteRia.Tests
         }
 
         /// <summary>The first column of each row a query gives, on a connection of its own.</summary>
-        public static string[] Query(Application app, string strSql)
+        public static string[] Query(Application app, string strSql, params string[] arrValues)
         {
-            var list = new System.Collections.Generic.List<string>();
             using (Connection conn = app.Connections.Open("SALESDATA"))
             {
-                Xunit.Assert.Equal(0, conn.Execute(strSql, SqlOptimization.None, out SqlCursor cursor));
-                using (cursor)
-                    while (cursor.Fetch() == 0)
-                        list.Add(cursor.GetColumnValue(0));
+                string[] arrRows = Run(conn, strSql, arrValues);
                 conn.Commit();
+                return arrRows;
             }
+        }
+
+        /// <summary>Runs a command with the values of its parameters, in their order: the first column
+        /// of each row it gives.</summary>
+        public static string[] Run(Connection conn, string strSql, params string[] arrValues)
+        {
+            var list = new System.Collections.Generic.List<string>();
+            SqlCommand cmd = conn.SqlCommands.Open(strSql, SqlOptimization.None);
+            for (int i = 0; i < arrValues.Length; i++)
+                cmd.SetParameterValue(i, arrValues[i]);
+            Xunit.Assert.Equal(0, cmd.Execute(out SqlCursor cursor));
+            using (cursor)
+                while (cursor.Fetch() == 0)
+                    list.Add(cursor.GetColumnValue(0));
             return list.ToArray();
         }
     }

@@ -129,7 +129,7 @@ namespace DalteRia.Tests
 
             Assert.Equal(20, access.SaveTransactionData(tree, true, out string strMsg));
             Assert.Equal("ORDERLINE.QTY: Not an integer: x", strMsg);
-            Assert.Empty(ToolkitApp.Query(m_app, "SELECT ORDERID FROM ORDERS WHERE ORDERID = 10"));
+            Assert.Empty(ToolkitApp.Query(m_app, "SELECT ORDERID FROM ORDERS WHERE ORDERID = :ID", "10"));
 
             lines.Fields["QTY"].Value = "2";
             Assert.Equal(0, access.SaveTransactionData(tree, true, out strMsg));
@@ -140,7 +140,7 @@ namespace DalteRia.Tests
 
             saved.RootRowset.DeleteLine();
             Assert.Equal(0, access.SaveTransactionData(saved, true, out strMsg));
-            Assert.Empty(ToolkitApp.Query(m_app, "SELECT ORDERID FROM ORDERLINE WHERE ORDERID = 10"));
+            Assert.Empty(ToolkitApp.Query(m_app, "SELECT ORDERID FROM ORDERLINE WHERE ORDERID = :ID", "10"));
         }
 
         [Fact]
@@ -148,8 +148,7 @@ namespace DalteRia.Tests
         {
             using (Connection other = m_app.Connections.Open("SALESDATA"))
             {
-                Assert.Equal(0, other.Execute("INSERT INTO ORDERS VALUES (11, 'WOLZA', '2024/03/01', 'O', '2024/03/01 08:00:00')", SqlOptimization.None, out SqlCursor cursor));
-                cursor.Dispose();
+                ToolkitApp.Run(other, "INSERT INTO ORDERS VALUES (:ID, :CUST, :DATE, :STATUS, :STAMP)", "11", "WOLZA", "2024/03/01", "O", "2024/03/01 08:00:00");
                 other.Commit();
                 RowsetTree tree = ToolkitApp.ReadOrder(m_app, "11");
                 using (var detector = new DataChangedDetector(tree, null, null))
@@ -162,16 +161,14 @@ namespace DalteRia.Tests
                     Assert.Equal(0, tree.UpdateToDb(true));
                     Assert.Equal(0, iChanged);
 
-                    Assert.Equal(0, other.Execute("UPDATE ORDERS SET STATUS = 'O', LASTUPD = '2024/03/02 09:00:00' WHERE ORDERID = 11", SqlOptimization.None, out cursor));
-                    cursor.Dispose();
+                    ToolkitApp.Run(other, "UPDATE ORDERS SET STATUS = :STATUS, LASTUPD = :STAMP WHERE ORDERID = :ID", "O", "2024/03/02 09:00:00", "11");
                     other.Commit();
                     tree.RootRowset.Fields["CUSTID"].Value = "BONAP";
                     Assert.NotEqual(0, tree.UpdateToDb(true));
                     Assert.Equal(1, iChanged);
-                    Assert.Equal(new[] { "WOLZA" }, ToolkitApp.Query(m_app, "SELECT CUSTID FROM ORDERS WHERE ORDERID = 11"));
+                    Assert.Equal(new[] { "WOLZA" }, ToolkitApp.Query(m_app, "SELECT CUSTID FROM ORDERS WHERE ORDERID = :ID", "11"));
                 }
-                Assert.Equal(0, other.Execute("DELETE FROM ORDERS WHERE ORDERID = 11", SqlOptimization.None, out cursor));
-                cursor.Dispose();
+                ToolkitApp.Run(other, "DELETE FROM ORDERS WHERE ORDERID = :ID", "11");
                 other.Commit();
             }
             Assert.Contains("must contains a field definition with automatic date stamping", Assert.Throws<ApplicationException>(

@@ -191,7 +191,7 @@ namespace DalteRia.Tests
                 order.Fields["STATUS"].Value = "O";
                 order.Fields["ORDERDATE"].Value = "2024/02/04";
                 Assert.Equal(0, access.SaveTransactionData(tree, true, out strMsg));
-                Assert.Equal(new[] { "WOLZA 2024/02/04" }, ToolkitApp.Query(m_app, "SELECT CUSTID || ' ' || ORDERDATE FROM ORDERS WHERE ORDERID = 2"));
+                Assert.Equal(new[] { "WOLZA 2024/02/04" }, ToolkitApp.Query(m_app, "SELECT CUSTID || ' ' || ORDERDATE FROM ORDERS WHERE ORDERID = :ID", "2"));
                 order.Fields["CUSTID"].Value = "ALFKI";
                 order.Fields["ORDERDATE"].Value = "2024/02/03";
                 Assert.Equal(0, access.SaveTransactionData(tree, true, out strMsg));
