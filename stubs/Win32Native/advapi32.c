@@ -106,11 +106,6 @@ static int open_key(uintptr_t hkey, const char *sub, uintptr_t *result)
     return ERROR_SUCCESS;
 }
 
-int RegOpenKeyEx(uintptr_t hkey, const char *sub, unsigned options, int sam, uintptr_t *result)
-{
-    return open_key(hkey, sub, result);
-}
-
 int RegOpenKeyExW(uintptr_t hkey, const uint16_t *sub, unsigned options, int sam, uintptr_t *result)
 {
     char utf8[4096];
