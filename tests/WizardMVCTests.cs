@@ -55,9 +55,10 @@ namespace DalteRia.Tests
                 Assert.Contains("id=\"Microsoft.AspNet.Mvc\" version=\"5.2.9\"", File.ReadAllText(Path.Combine(host.SolutionFolder, "Mvc5", "packages.config")));
                 Assert.Contains("id=\"Microsoft.AspNet.Mvc\" version=\"4.0.40804\"", File.ReadAllText(Path.Combine(host.SolutionFolder, "Mvc4", "packages.config")));
 
-                // A template without the version: the wizard's own error, once the steps are done.
+                // A template without the version, beside its project file: the wizard's own error, once the steps are done.
                 string strNoVersion = Path.Combine(host.SolutionFolder, "NoVersion.vstemplate");
                 File.WriteAllText(strNoVersion, File.ReadAllText(strTemplate).Replace("<CustomParameter Name=\"MVCVersion\" Value=\"MVC5\" />", ""));
+                File.Copy(Path.Combine(Path.GetDirectoryName(strTemplate), "Application.vbproj"), Path.Combine(host.SolutionFolder, "Application.vbproj"));
                 Exception ex = Assert.Throws<InvalidOperationException>(() => host.Run(strNoVersion, "Mvc"));
                 Assert.Equal("The MVCVersion custom parameter in the vstemplate is missing!", ex.InnerException.Message);
             }

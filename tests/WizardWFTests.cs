@@ -60,7 +60,10 @@ namespace DalteRia.Tests
                 string strProgram = File.ReadAllText(Path.Combine(host.SolutionFolder, "Customers", "Program.vb"));
                 Assert.Contains("app.Init(\"SALES\", \"ORDERENTRY\", \"REPOSITORY\"", strProgram);
                 Assert.Contains("New CustomerForm()", strProgram);
-                Assert.Contains("<Compile Include=\"CustomerForm.Designer.vb\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Customers", "Customers.vbproj")));
+                // The project is the template's project file, its parameters replaced.
+                string strVbProject = File.ReadAllText(Path.Combine(host.SolutionFolder, "Customers", "Customers.vbproj"));
+                Assert.Contains("<TargetFrameworkVersion>v4.8</TargetFrameworkVersion>", strVbProject);
+                Assert.Contains("<Compile Include=\"CustomerForm.Designer.vb\" />", strVbProject);
             }
         }
     }

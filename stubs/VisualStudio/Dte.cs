@@ -56,19 +56,23 @@ namespace VisualStudio
         }
 
         /// <summary>
-        /// The project of that name, created when absent: &lt;solution&gt;\&lt;name&gt;\&lt;name&gt;.&lt;csproj|vbproj&gt;.
+        /// The project of that name, created when absent: &lt;solution&gt;\&lt;name&gt;\&lt;name&gt;.&lt;csproj|vbproj&gt;,
+        /// holding the text given (a template's project file), else only its name.
         /// </summary>
-        public Project AddProject(string strName, string strProjectExt)
+        public Project AddProject(string strName, string strProjectExt, string strProjectText = null)
         {
             Project project = ProjectList.FirstOrDefault(p => string.Equals(p.Name, strName, StringComparison.OrdinalIgnoreCase));
             if (project == null)
             {
                 string strFile = Path.Combine(Folder, strName, strName + strProjectExt);
                 Directory.CreateDirectory(Path.GetDirectoryName(strFile));
-                new XDocument(new XElement(Project.Ns + "Project", new XAttribute("ToolsVersion", "15.0"),
-                    new XElement(Project.Ns + "PropertyGroup",
-                        new XElement(Project.Ns + "RootNamespace", strName),
-                        new XElement(Project.Ns + "AssemblyName", strName)))).Save(strFile);
+                if (strProjectText != null)
+                    File.WriteAllText(strFile, strProjectText);
+                else
+                    new XDocument(new XElement(Project.Ns + "Project", new XAttribute("ToolsVersion", "15.0"),
+                        new XElement(Project.Ns + "PropertyGroup",
+                            new XElement(Project.Ns + "RootNamespace", strName),
+                            new XElement(Project.Ns + "AssemblyName", strName)))).Save(strFile);
                 project = new Project(strFile);
             }
             return project;

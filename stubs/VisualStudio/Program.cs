@@ -154,27 +154,35 @@ namespace VisualStudio
             }
             else
             {
-                List<KeyValuePair<string, XElement>> listProjects = new List<KeyValuePair<string, XElement>>();
+                // Each project's name and .vstemplate.
+                List<KeyValuePair<string, string>> listProjects = new List<KeyValuePair<string, string>>();
                 if (eKind == WizardRunKind.AsMultiProject)
                 {
                     foreach (XElement link in Child(content, "ProjectCollection").Descendants().Where(e => e.Name.LocalName == "ProjectTemplateLink"))
                     {
                         string strSub = Path.Combine(Path.GetDirectoryName(strTemplate), link.Value.Trim().Replace('\\', Path.DirectorySeparatorChar));
-                        listProjects.Add(new KeyValuePair<string, XElement>(Replace((string)link.Attribute("ProjectName") ?? strName, replacements), XDocument.Load(strSub).Root));
+                        listProjects.Add(new KeyValuePair<string, string>(Replace((string)link.Attribute("ProjectName") ?? strName, replacements), strSub));
                     }
                 }
                 else
                 {
-                    listProjects.Add(new KeyValuePair<string, XElement>(strName, root));
+                    listProjects.Add(new KeyValuePair<string, string>(strName, strTemplate));
                 }
-                foreach (KeyValuePair<string, XElement> pair in listProjects)
+                foreach (KeyValuePair<string, string> pair in listProjects)
                 {
-                    Project project = dte.Solution.AddProject(pair.Key, (string)Child(Child(pair.Value, "TemplateData"), "ProjectType") == "VisualBasic" ? ".vbproj" : ".csproj");
                     Dictionary<string, string> projReplacements = new Dictionary<string, string>(replacements);
-                    projReplacements["$projectname$"] = projReplacements["$safeprojectname$"] = projReplacements["$rootnamespace$"] = project.Name;
-                    XElement projContent = Child(Child(pair.Value, "TemplateContent"), "Project");
-                    foreach (XElement item in projContent == null ? Enumerable.Empty<XElement>() : projContent.Descendants().Where(e => e.Name.LocalName == "ProjectItem"))
-                        AddItem(item, Path.GetDirectoryName(strTemplate), project.Folder, projReplacements, project, wizard, listOpened);
+                    projReplacements["$projectname$"] = projReplacements["$safeprojectname$"] = projReplacements["$rootnamespace$"] = pair.Key;
+                    // The project is created from the template's project file, its parameters
+                    // replaced where the template says so; its items are copied in beside it.
+                    string strTemplateDir = Path.GetDirectoryName(pair.Value);
+                    XElement projContent = Child(Child(XDocument.Load(pair.Value).Root, "TemplateContent"), "Project");
+                    string strProjectFile = Path.Combine(strTemplateDir, (string)projContent.Attribute("File"));
+                    string strProjectText = File.ReadAllText(strProjectFile);
+                    if ((string)projContent.Attribute("ReplaceParameters") == "true")
+                        strProjectText = Replace(strProjectText, projReplacements);
+                    Project project = dte.Solution.AddProject(pair.Key, Path.GetExtension(strProjectFile), strProjectText);
+                    foreach (XElement item in projContent.Descendants().Where(e => e.Name.LocalName == "ProjectItem"))
+                        AddItem(item, strTemplateDir, project.Folder, projReplacements, project, wizard, listOpened);
                     if (wizard != null)
                         wizard.ProjectFinishedGenerating(Automation.Face<EnvDTE.Project>(project));
                 }
