@@ -122,7 +122,6 @@ namespace DalteRia.Wizard.Generator.Helper
                     strResult = "<" + strCtlPrefix + ":FldCheckBoxList" +
                         BuildFieldControlBody(fldDef, eCtlType, "fld") + "></" + strCtlPrefix + ":FldCheckBoxList>";
                     break;
-                // Here the closing tag name is spelled differently from the opening tag name.
                 case ASPNetFldCtlTypeE.sdFldCalendar:
                     strResult = "<" + strCtlPrefix + ":FldCalendar" +
                         BuildFieldControlBody(fldDef, eCtlType, "fld") + "></" + strCtlPrefix + ":FldCalendar>";
