@@ -1,3 +1,5 @@
+// Stand-in for Visual Studio's automation objects: gives the plain classes of Dte.cs the face of
+// the envdte interfaces that the wizards and the runtime call.
 using System;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;

@@ -1,3 +1,5 @@
+// Stand-in for Visual Studio's automation objects (EnvDTE's DTE, Solution, Projects, Project,
+// ProjectItems, ProjectItem, Properties, Property) over a solution folder on disk.
 using System;
 using System.Collections;
 using System.Collections.Generic;

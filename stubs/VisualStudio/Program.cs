@@ -1,3 +1,5 @@
+// Stand-in for Visual Studio running a template wizard: VSHost.exe reads a .vstemplate and calls
+// the wizard it names as Visual Studio does.
 using System;
 using System.Collections.Generic;
 using System.IO;
