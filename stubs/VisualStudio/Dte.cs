@@ -42,8 +42,6 @@ namespace VisualStudio
 
         public string Folder { get; private set; }
 
-        public string FullName { get { return Folder; } }
-
         public Projects Projects { get { return new Projects(this); } }
 
         internal IEnumerable<Project> ProjectList
@@ -86,8 +84,6 @@ namespace VisualStudio
         readonly Solution m_solution;
 
         public Projects(Solution solution) { m_solution = solution; }
-
-        public int Count { get { return m_solution.ProjectList.Count(); } }
 
         public IEnumerator GetEnumerator()
         {
@@ -140,9 +136,10 @@ namespace VisualStudio
             }
         }
 
-        internal XElement FindItem(string strRelPath)
+        /// <summary>The element that lists an item in the project file (read anew unless given), or null.</summary>
+        internal XElement FindItem(string strRelPath, XDocument doc = null)
         {
-            return Load().Descendants(Ns + "ItemGroup").Elements()
+            return (doc ?? Load()).Descendants(Ns + "ItemGroup").Elements()
                 .FirstOrDefault(e => string.Equals(((string)e.Attribute("Include") ?? "").Replace('/', '\\'), strRelPath, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -151,7 +148,7 @@ namespace VisualStudio
         {
             string strRel = GetRelativePath(strFullPath) + (bFolder ? "\\" : "");
             XDocument doc = Load();
-            if (!doc.Descendants(Ns + "ItemGroup").Elements().Any(e => string.Equals(((string)e.Attribute("Include") ?? "").Replace('/', '\\'), strRel, StringComparison.OrdinalIgnoreCase)))
+            if (FindItem(strRel, doc) == null)
             {
                 string strExt = Path.GetExtension(strFullPath).ToLowerInvariant();
                 string strType = bFolder ? "Folder" : strExt == ".cs" || strExt == ".vb" ? "Compile" : strExt == ".resx" ? "EmbeddedResource" : "None";
@@ -168,9 +165,7 @@ namespace VisualStudio
         internal void SetItemMetadata(string strRelPath, string strName, string strValue)
         {
             XDocument doc = Load();
-            XElement item = doc.Descendants(Ns + "ItemGroup").Elements()
-                .First(e => string.Equals(((string)e.Attribute("Include") ?? "").Replace('/', '\\'), strRelPath, StringComparison.OrdinalIgnoreCase));
-            item.SetElementValue(Ns + strName, string.IsNullOrEmpty(strValue) ? null : strValue);
+            FindItem(strRelPath, doc).SetElementValue(Ns + strName, string.IsNullOrEmpty(strValue) ? null : strValue);
             doc.Save(FullName);
         }
 
