@@ -38,7 +38,6 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 // An assembly with POCO types and an entity model (its conceptual and mapping parts) as resources.
-                Directory.CreateDirectory(host.SolutionFolder);
                 string strCsdl = Path.Combine(host.SolutionFolder, "Shop.csdl"), strMsl = Path.Combine(host.SolutionFolder, "Shop.msl");
                 File.WriteAllText(strCsdl, "<Schema Namespace='Shop'><EntityType Name='Order'><NavigationProperty Name='Lines' Relationship='Shop.OrderLines' ToRole='Line' /></EntityType>"
                     + "<Association Name='OrderLines'><End Role='Line' Type='Shop.Line' /></Association></Schema>");
@@ -52,15 +51,7 @@ namespace DalteRia.Tests
                 Assert.Empty(results.Errors);
 
                 bool bStoppedWithoutModel = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
-                host.Answers["StepRowsetTreeSelect"] = step => WizardHost.Type(step, "cboRowsetTree", "ORDERS");
+                host.AnswerOrders();
                 host.Answers["StepEDMXInfo"] = step =>
                 {
                     bStoppedWithoutModel = !WizardHost.CanGoOn && WizardHost.Header == "Entity Framework model";

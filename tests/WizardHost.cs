@@ -18,14 +18,11 @@ namespace DalteRia.Tests
     /// </summary>
     public sealed class WizardHost : IDisposable
     {
-        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-
         public readonly string SolutionFolder = Path.Combine(Path.GetTempPath(), "vshost-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Steps = new List<string>();
         public readonly List<string> Messages = new List<string>();
         public readonly List<string> Failures = new List<string>();
         public readonly VisualStudio.Dte Dte;
-        public bool Keep;
         public Dictionary<string, Action<Control>> Answers = new Dictionary<string, Action<Control>>();
         /// <summary>The button a message box is answered with, from its text; null closes it.</summary>
         public Func<string, string> Reply = strText => null;
@@ -39,23 +36,22 @@ namespace DalteRia.Tests
         public WizardHost()
         {
             string strOutput;
-            Directory.CreateDirectory(SolutionFolder);
-            if (SetupRunner.Run("setup.exe", null, SolutionFolder, out strOutput, "-i", "-oR") != 0)
-                throw new InvalidOperationException(strOutput);
             Dte = new VisualStudio.Dte(SolutionFolder);
+            if (SetupRunner.Run(SolutionFolder, out strOutput, "-i", "-oR") != 0)
+                throw new InvalidOperationException(strOutput);
         }
 
         public void Dispose()
         {
             DalteRia.Application.CloseAll(0);
-            if (!Keep && Directory.Exists(SolutionFolder))
+            if (Directory.Exists(SolutionFolder))
                 Directory.Delete(SolutionFolder, true);
         }
 
         /// <summary>A .vstemplate of setup's data, as it lays them out in its base folder.</summary>
         public static string Template(string strFolder)
         {
-            string strDir = Path.Combine(Bin, "Wizards", "VSInstallFiles", "Source", strFolder);
+            string strDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wizards", "VSInstallFiles", "Source", strFolder);
             return Directory.GetFiles(strDir, "*.vstemplate")[0];
         }
 
@@ -81,6 +77,25 @@ namespace DalteRia.Tests
             }
         }
 
+        /// <summary>The answers of the program ORDERENTRY of the system SALES, and of its rowset tree ORDERS.</summary>
+        public void AnswerOrders()
+        {
+            Answers["StepDalteRiaConnect"] = step =>
+            {
+                Type(step, "cboConnection", "REPOSITORY");
+                Type(step, "cboSystem", "SALES");
+                Type(step, "cboProgram", "ORDERENTRY");
+                Type(step, "cboUser", "ADMIN");
+                Type(step, "cboLanguage", "English");
+                Type(step, "txtPassword", "admin");
+            };
+            Answers["StepRowsetTreeSelect"] = step =>
+            {
+                Find<CheckBox>(step, "chkUseSB").Checked = false;
+                Type(step, "cboRowsetTree", "ORDERS");
+            };
+        }
+
         public static T Find<T>(Control parent, string strName) where T : Control
         {
             return (T)parent.Controls.Find(strName, true)[0];
@@ -92,23 +107,23 @@ namespace DalteRia.Tests
             get { return System.Windows.Forms.Application.OpenForms.OfType<WizUIEngine>().FirstOrDefault(); }
         }
 
-        /// <summary>Next or Finish, whichever the dialog shows, is enabled.</summary>
-        public static bool CanGoOn
+        /// <summary>Next or Finish, whichever the dialog shows.</summary>
+        static Button Go
         {
             get
             {
                 Button next = Find<Button>(Engine, "butNext");
-                return (next.Visible ? next : Find<Button>(Engine, "butFinish")).Enabled;
+                return next.Visible ? next : Find<Button>(Engine, "butFinish");
             }
         }
 
+        public static bool CanGoOn { get { return Go.Enabled; } }
+
         public static string Header { get { return Find<Label>(Engine, "lblHeader").Text; } }
 
-        /// <summary>Clicks Next or Finish, whichever the dialog shows.</summary>
         public static void GoOn()
         {
-            Button next = Find<Button>(Engine, "butNext");
-            (next.Visible ? next : Find<Button>(Engine, "butFinish")).PerformClick();
+            Go.PerformClick();
         }
 
         static IEnumerable<Control> All(Control parent)
@@ -227,11 +242,9 @@ namespace DalteRia.Tests
                         }
                     }
                 }
-                Button next = Find<Button>(engine, "butNext");
-                Button go = next.Visible ? next : Find<Button>(engine, "butFinish");
-                if (!go.Enabled)
+                if (!CanGoOn)
                     throw new InvalidOperationException("The step " + step.GetType().Name + " is not ready: " + Header);
-                go.PerformClick();
+                GoOn();
             }
             catch (Exception ex)
             {

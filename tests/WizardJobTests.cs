@@ -13,25 +13,6 @@ namespace DalteRia.Tests
     [Collection("Runtime")]
     public class WizardJobTests
     {
-        /// <summary>The program ORDERENTRY of the system SALES, and its rowset tree ORDERS.</summary>
-        static void AnswerOrders(WizardHost host)
-        {
-            host.Answers["StepDalteRiaConnect"] = step =>
-            {
-                WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                WizardHost.Type(step, "cboSystem", "SALES");
-                WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                WizardHost.Type(step, "cboUser", "ADMIN");
-                WizardHost.Type(step, "cboLanguage", "English");
-                WizardHost.Type(step, "txtPassword", "admin");
-            };
-            host.Answers["StepRowsetTreeSelect"] = step =>
-            {
-                WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
-                WizardHost.Type(step, "cboRowsetTree", "ORDERS");
-            };
-        }
-
         [Fact]
         public void EachWizardsEditorContextCollectsTheGeneratedFilesInMemory()
         {
@@ -73,7 +54,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bKeptOpen = false;
-                AnswerOrders(host);
+                host.AnswerOrders();
                 // Ctrl+Shift+Finish saves the answers and leaves the dialog open; Finish ends it.
                 host.SaveAs = Path.Combine(host.SolutionFolder, "Orders.wdx");
                 host.Answers["StepReplacingMode"] = step =>
@@ -105,7 +86,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bHeld = false;
-                AnswerOrders(host);
+                host.AnswerOrders();
                 // A field property prefix that makes no identifier: each field's property clashes.
                 host.Answers["StepTypedInstanceInfo"] = step =>
                 {
@@ -132,7 +113,7 @@ namespace DalteRia.Tests
         {
             using (WizardHost host = new WizardHost())
             {
-                AnswerOrders(host);
+                host.AnswerOrders();
                 host.Run(WizardHost.Template("DalteRiaWPF_CS"), "Orders.xaml", "Sales");
                 string strOrder = Path.Combine(host.SolutionFolder, "Sales", "OrderWindow.xaml.cs");
                 string strLine = Path.Combine(host.SolutionFolder, "Sales", "OrderLineWindow.xaml.cs");

@@ -17,15 +17,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bStoppedWithoutTemplates = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
-                host.Answers["StepRowsetTreeSelect"] = step => WizardHost.Type(step, "cboRowsetTree", "ORDERS");
+                host.AnswerOrders();
                 host.Answers["StepChooseTemplate"] = step =>
                 {
                     string strFolder = step.Controls.Find("txtTemplDir", true)[0].Text;

@@ -19,14 +19,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bStoppedWithoutChoice = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
+                host.AnswerOrders();
                 host.Answers["StepTypedInstanceSelect"] = step =>
                 {
                     bStoppedWithoutChoice = !WizardHost.CanGoOn && WizardHost.Header == "Rowset trees and rowsets";

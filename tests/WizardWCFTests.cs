@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 namespace DalteRia.Tests
@@ -15,20 +14,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bStoppedWithoutPrefix = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "cboLanguage", "English");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
-                host.Answers["StepRowsetTreeSelect"] = step =>
-                {
-                    WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
-                    WizardHost.Type(step, "cboRowsetTree", "ORDERS");
-                };
+                host.AnswerOrders();
                 host.Answers["StepPOCOInfo"] = step =>
                 {
                     WizardHost.Type(step, "txtPrefixPOCO", "");

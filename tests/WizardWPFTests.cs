@@ -15,15 +15,7 @@ namespace DalteRia.Tests
             using (WizardHost host = new WizardHost())
             {
                 bool bStoppedWithoutTree = false;
-                host.Answers["StepDalteRiaConnect"] = step =>
-                {
-                    WizardHost.Type(step, "cboConnection", "REPOSITORY");
-                    WizardHost.Type(step, "cboSystem", "SALES");
-                    WizardHost.Type(step, "cboProgram", "ORDERENTRY");
-                    WizardHost.Type(step, "cboUser", "ADMIN");
-                    WizardHost.Type(step, "cboLanguage", "English");
-                    WizardHost.Type(step, "txtPassword", "admin");
-                };
+                host.AnswerOrders();
                 host.Answers["StepRowsetTreeSelect"] = step =>
                 {
                     WizardHost.Find<CheckBox>(step, "chkUseSB").Checked = false;
