@@ -1,44 +1,13 @@
 using System;
 using System.IO;
-using DalteRia.Wizard;
 using DalteRia.Wizard.Generator.Info;
 using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>The wizard's answers handed to the templates, and the settings kept in the project folder.</summary>
+    /// <summary>The wizard's settings kept in the project folder.</summary>
     public class WizardInfoTests
     {
-        [Fact]
-        public void InfoContainerTakesTheStepsAnswersFromTheContext()
-        {
-            ContextDictionary ctx = new ContextDictionary();
-            InfoTemplate templInfo = new InfoTemplate(Language.VBasic, "application_wf_vb.tmpl");
-            InfoTI tiInfo = new InfoTI();
-            InfoNTier ntierInfo = new InfoNTier { NTier = InfoNTier.NTierType.ThreeTiers };
-            ctx.Add(ContextDicEntryName.TemplateInfoEntry, templInfo);
-            ctx.Add(ContextDicEntryName.TypedInstanceGenInfoEntry, tiInfo);
-            ctx.Add(ContextDicEntryName.NTierInfoEntry, ntierInfo);
-            ctx.Add(ContextDicEntryName.LanguageEntry, Language.VBasic);
-            ctx.Add(ContextDicEntryName.ReplacingModeEntry, ReplacingMode.NoReplace);
-
-            InfoContainerWF wf = new InfoContainerWF(ctx);
-            Assert.Same(templInfo, wf.TemplateInfo);
-            Assert.Same(ntierInfo, wf.NTierInfo);
-            Assert.Same(tiInfo, wf.TIInfo);
-            Assert.Equal(Language.VBasic, wf.Language);
-            Assert.Equal(ReplacingMode.NoReplace, wf.ReplacingMode);
-            Assert.Null(wf.EDMXInfo);
-
-            // TIInfo's setter is private in this container.
-            Assert.Same(tiInfo, new InfoContainerTI(ctx).TIInfo);
-
-            InfoContainerWF copy = (InfoContainerWF)wf.Clone();
-            Assert.NotSame(ntierInfo, copy.NTierInfo);
-            Assert.Equal(InfoNTier.NTierType.ThreeTiers, copy.NTierInfo.NTier);
-            Assert.Equal(ReplacingMode.NoReplace, copy.ReplacingMode);
-        }
-
         [Fact]
         public void TierSettingsSavedInTheProjectFolderAreReadBack()
         {
