@@ -27,8 +27,8 @@ namespace DalteRia.Tests
                 Assert.Equal("", string.Join("\n", host.Failures.Concat(host.Messages)));
                 Assert.True(bStoppedWithoutTree);
                 string strPage = File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Order.aspx"));
-                Assert.Contains("<rep:FldLabel id=\"lblORDERDATE\" runat=\"server\" FieldFullName=\"ORDER.ORDERDATE\"></rep:FldLabel>", strPage);
-                Assert.Contains("<rep:FldRadioButtonList id=\"fldSTATUS\" runat=\"server\" FieldFullName=\"ORDER.STATUS\"></rep:FldRadioButtonList>", strPage);
+                Assert.Contains("<dr:FldLabel id=\"lblORDERDATE\" runat=\"server\" FieldFullName=\"ORDER.ORDERDATE\"></dr:FldLabel>", strPage);
+                Assert.Contains("<dr:FldRadioButtonList id=\"fldSTATUS\" runat=\"server\" FieldFullName=\"ORDER.STATUS\"></dr:FldRadioButtonList>", strPage);
                 Assert.Contains("<add key=\"PrgName\" value=\"ORDERENTRY\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Web.config")));
                 Assert.Contains("<Compile Include=\"OrderLine.aspx.cs\" />", File.ReadAllText(Path.Combine(host.SolutionFolder, "Web", "Web.csproj")));
 
