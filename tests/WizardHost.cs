@@ -22,6 +22,8 @@ namespace DalteRia.Tests
         public readonly List<string> Steps = new List<string>();
         public readonly List<string> Messages = new List<string>();
         public readonly List<string> Failures = new List<string>();
+        /// <summary>The fields of a step shown that do not lie inside the wizard's panel.</summary>
+        public readonly List<string> Outside = new List<string>();
         public readonly VisualStudio.Dte Dte;
         public Dictionary<string, Action<Control>> Answers = new Dictionary<string, Action<Control>>();
         /// <summary>The button a message box is answered with, from its text; null closes it.</summary>
@@ -228,6 +230,9 @@ namespace DalteRia.Tests
                     m_lastStep = step;
                     m_iTicksOnStep = 0;
                     Steps.Add(step.GetType().Name);
+                    Panel panel = Find<Panel>(engine, "panelMain");
+                    Outside.AddRange(All(step).Where(c => c.Visible && new[] { panel, step }.Any(p => !p.RectangleToScreen(p.ClientRectangle).Contains(c.Parent.RectangleToScreen(c.Bounds))))
+                        .Select(c => step.GetType().Name + "." + c.Name));
                     Action<Control> answer;
                     if (Answers.TryGetValue(step.GetType().Name, out answer))
                     {

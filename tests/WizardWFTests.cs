@@ -37,6 +37,7 @@ namespace DalteRia.Tests
                 host.Run(WizardHost.Template("DalteRiaWF_CS"), "Orders.cs", "Sales");
 
                 Assert.Empty(host.Failures);
+                Assert.Empty(host.Outside);
                 Assert.Equal("", string.Join("\n", host.Messages));
                 Assert.True(bStoppedWithoutUser);
                 Assert.Equal(new[] { "StepIntro", "StepDalteRiaConnect" }, host.Steps.Take(2));
