@@ -77,6 +77,19 @@ namespace DalteRia.Tests
                 Assert.Contains("  OrderLineForm.Designer.cs", strOutput);
                 Assert.Equal(File.ReadAllText(Path.Combine(host.SolutionFolder, "Sales", "OrderLineForm.Designer.cs")),
                     File.ReadAllText(Path.Combine(strReplay, "Sales", "OrderLineForm.Designer.cs")));
+
+                // A single rowset's answers hold an empty editor.
+                host.Answers["StepRowsetTreeSelect"] = step =>
+                {
+                    WizardHost.Find<RadioButton>(step, "radRowset").Checked = true;
+                    WizardHost.Type(step, "cboRowset", "CUSTOMER");
+                };
+                host.SaveAs = Path.Combine(host.SolutionFolder, "Customer.wdx");
+                host.Run(WizardHost.Template("DalteRiaWF_CS"), "Customer.cs", "Sales");
+                Assert.True(SetupRunner.Run("VSHost.exe", null, host.SolutionFolder, out strOutput,
+                    WizardHost.Template("DalteRiaWF_CS"), strReplay, "Customer.cs", "-p:Sales", "-wdx:" + Path.Combine(host.SolutionFolder, "Sales_Customer.wdx")) == 0, strOutput);
+                Assert.Equal(File.ReadAllText(Path.Combine(host.SolutionFolder, "Sales", "CustomerForm.Designer.cs")),
+                    File.ReadAllText(Path.Combine(strReplay, "Sales", "CustomerForm.Designer.cs")));
             }
         }
 

@@ -37,13 +37,15 @@ namespace DalteRia.Wizard.Generator.Info
 
         /// <summary>
         /// Reads only when the current element is InfoEditor and it has a Node descendant;
-        /// otherwise RootNodeInfo keeps its value.
+        /// otherwise RootNodeInfo keeps its value. An empty InfoEditor element is read past.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
             if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "InfoEditor")
             {
-                if (reader.ReadToDescendant("Node"))
+                if (reader.IsEmptyElement)
+                    reader.Read();
+                else if (reader.ReadToDescendant("Node"))
                 {
                     if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName =="Node")
                         {
