@@ -59,7 +59,7 @@ namespace DalteRia.Wizard
         /// </summary>
         private void saveFileDialog_FileOk(object sender, CancelEventArgs e) {
             // Forbid character '_' from being in the filename
-            if (((SaveFileDialog)sender).FileName.Contains('_')){
+            if (Path.GetFileName(((SaveFileDialog)sender).FileName).Contains('_')){
                 MessageBox.Show("'_' is not a valid character");
                 e.Cancel = true;
             }
