@@ -22,7 +22,7 @@ namespace DalteRia.Tests
             {
                 File.WriteAllText(Path.Combine(strDir, "Main.templ"), "<~ TemplateParser.GenerateFile(\"Part.templ\", \"Part.txt\"); ~>");
                 File.WriteAllText(Path.Combine(strDir, "Part.templ"), "<~= Info.GetType().Name ~> <~= Helpers.GetType().Name ~>");
-                // Each wizard's contexts hand out a parser over the wizard's own info and helpers,
+                // Each wizard's contexts hand out a parser over the wizard's own info and helpers, and its parameters,
                 // without Visual Studio; the files a template writes are kept in the list.
                 foreach (Type type in typeof(IEditableWizard).Assembly.GetTypes().Where(t => typeof(IEditableWizard).IsAssignableFrom(t) && !t.IsInterface))
                 {
@@ -33,7 +33,7 @@ namespace DalteRia.Tests
                         object[] arrParams;
                         TemplateParserBase parser = context.CreateTemplateParser(null, false, list, out arrParams);
                         string strError;
-                        parser.GenerateTemplate(Path.Combine(strDir, "Main.templ"), out strError);
+                        parser.GenerateTemplate(Path.Combine(strDir, "Main.templ"), out strError, arrParams);
                         Assert.Null(strError);
                         ResultInfo result = Assert.Single(list);
                         Assert.Equal("Part.txt", result.FileName);

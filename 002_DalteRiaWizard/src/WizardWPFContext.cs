@@ -24,10 +24,11 @@ namespace DalteRia.Wizard
                 new[] { "DalteRia.Wizard.Generator", "DalteRia.Wizard.Generator.Info", "DalteRia.Wizard.Generator.Helper" },
                 null, bDebug, listResultInfo);
             // The template form receives exactly one parameter object, carrying three flags and no
-            // initial node or file info.
+            // initial node or file info; the parser takes it, as the other contexts' settings, as a
+            // property of an anonymous object: the global parameter FormParams.
             arrParams = new object[1]
                 {
-                    new TemplateFormParams<bool, bool, bool, InfoNodeThick, TemplateFileInfo>(true, true, false, null, null)
+                    new { FormParams = new TemplateFormParams<bool, bool, bool, InfoNodeThick, TemplateFileInfo>(true, true, false, null, null) }
                 };
 
             return result;
