@@ -48,7 +48,16 @@ namespace DalteRia.Tests
                 Assert.Equal("WOLZA", custId.Value);
                 Assert.Equal(2, field.SelectedIndex);
                 Assert.Equal(1, iSelChanged);
-                Assert.True(iTextChanged >= 1);
+                Assert.Equal(1, iTextChanged);
+                // A value the program sets, through the field or its definition, is shown; typing
+                // raises TextChanged alone.
+                field.SelectedIndex = 1;
+                Assert.Equal("BONAP", combo.Text);
+                custId.Value = "ALFKI";
+                Assert.Equal(0, combo.SelectedIndex);
+                combo.Text = "AL";
+                Assert.Equal("AL", custId.Value);
+                Assert.Equal(new[] { 2, 1 }, new[] { iTextChanged, iSelChanged });
 
                 field.SetDropDownWidth(321);
                 Assert.Equal(321, combo.DropDownWidth);
@@ -73,6 +82,15 @@ namespace DalteRia.Tests
                 Assert.True(field.Focus());
                 Assert.True(dateField.Focus());
                 Assert.Contains("'NOSUCH' is not one of the field's choices", DalteRia.Application.GetErrorExtraInfo());
+
+                // A field with the focus is disposed without an error.
+                Exception error = null;
+                System.Threading.ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
+                System.Windows.Forms.Application.ThreadException += onError;
+                Assert.True(field.Focus());
+                field.Dispose();
+                System.Windows.Forms.Application.ThreadException -= onError;
+                Assert.Null(error);
             }
         }
     }

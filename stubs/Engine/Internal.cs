@@ -66,14 +66,15 @@ namespace DalteRia
         protected override void OnLostFocus(EventArgs e) { base.OnLostFocus(e); m_helper.OnLostFocus1(); }
         protected override void OnKeyDown(KeyEventArgs e) { base.OnKeyDown(e); m_helper.OnKeyDown(e); }
 
+        /// <summary>The control goes first: a field with the focus loses it there, through its helper.</summary>
         protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
             if (disposing && m_helper != null)
             {
                 m_helper.Dispose();
                 m_helper = null;
             }
-            base.Dispose(disposing);
         }
 
         public event EventHandler SelectedIndexChanged;

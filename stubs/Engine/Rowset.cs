@@ -358,8 +358,9 @@ namespace DalteRia
             m_iCur = -1;
         }
 
-        /// <summary>Writes a field value on a line; an unchanged line becomes modified. With bJoin, a
-        /// field with a join query runs it (after FldBeforeJoin) to fill the fields it names.</summary>
+        /// <summary>Writes a field value on a line; an unchanged line becomes modified and the field's
+        /// controls show the value again. With bJoin, a field with a join query runs it (after
+        /// FldBeforeJoin) to fill the fields it names.</summary>
         internal void SetValue(int iLine, int iField, string strValue, bool bJoin)
         {
             Line line = GetLine(iLine);
@@ -371,6 +372,7 @@ namespace DalteRia
                 line.State = LineState.sdLineModif;
             Field fld = Fields[iField];
             OnLineChanged(m_lines.IndexOf(line), fld);
+            Module1.FldShowValueV(fld.FieldDef);
             if (bJoin && fld.FieldDef.JoinAtomName.Length != 0)
                 RunJoin(fld, m_lines.IndexOf(line));
         }

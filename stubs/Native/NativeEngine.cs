@@ -480,6 +480,15 @@ internal partial class Module1
         return 0;
     }
 
+    /// <summary>The field's value was written in the engine: every control of the field shows it again.</summary>
+    internal static void FldShowValueV(FieldDef fieldDef)
+    {
+        foreach (NativeFldCtl fldCtl in s_listFldCtl.Where(c => c.m_fieldDef == fieldDef).ToArray())
+        {
+            ShowValueV(fldCtl);
+        }
+    }
+
     static void ShowValueV(NativeFldCtl fldCtl)
     {
         FieldDef fieldDef = fldCtl.m_fieldDef;
@@ -494,7 +503,15 @@ internal partial class Module1
         {
         foreach (Control ctl in fldCtl.m_arrCtls)
         {
-            if (ctl is ListControl)
+            if (ctl is ComboBox && ((ComboBox)ctl).DropDownStyle != ComboBoxStyle.DropDownList && iIndex == -1)
+            {
+                // A value that is none of the choices stands in the combo's edit part.
+                if (ctl.Text != fieldDef.Value)
+                {
+                    ctl.Text = fieldDef.Value;
+                }
+            }
+            else if (ctl is ListControl)
             {
                 ((ListControl)ctl).SelectedIndex = iIndex;
             }
@@ -548,7 +565,8 @@ internal partial class Module1
                     combo.DropDownStyle = (lStyle & 3) == 1 ? ComboBoxStyle.Simple : (lStyle & 3) == 3 ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
                     for (int i = 0; choices != null && i < choices.Count; i++)
                         combo.Items.Add(choices.GetValue(i));
-                    combo.TextChanged += (s, e) => SendCommandV(fldCtl, combo, CBN_EDITCHANGE);
+                    // Typing in the edit part, not a pick in the list, whose text is its item's.
+                    combo.TextChanged += (s, e) => { if (combo.SelectedIndex == -1 || combo.Text != combo.GetItemText(combo.SelectedItem)) SendCommandV(fldCtl, combo, CBN_EDITCHANGE); };
                     combo.SelectedIndexChanged += (s, e) => SendCommandV(fldCtl, combo, CBN_SELCHANGE);
                     listCtls.Add(combo);
                 }
