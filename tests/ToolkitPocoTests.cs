@@ -180,8 +180,12 @@ namespace DalteRia.Tests
                 Assert.Equal(new[] { "2", "ALFKI", "2024/02/03" }, new[] { "ORDERID", "CUSTID", "ORDERDATE" }.Select(f => order.Fields[f].Value));
 
                 Assert.Equal("ALFKI\tAlfreds Futterkiste\nBONAP\tBon app'\nWOLZA\tWolski Zajazd", m_app.FieldDef("ORDER", "CUSTID").ChoiceList.List);
+                // The join of the order read first, another read since: its own line is joined.
+                RowsetTree other = new RowsetTree(m_app.RowsetTreeDefs["ORDERS"]);
+                Assert.Equal(0, access.LoadTransactionData(other, new[] { "3" }));
                 order.Fields["CUSTID"].Value = "WOLZA";
                 Assert.Equal("Wolski Zajazd", order.Fields["CUSTNAME"].Value);
+                Assert.Equal(new[] { "BONAP", "" }, new[] { "CUSTID", "CUSTNAME" }.Select(f => other.RootRowset.Fields[f].Value));
 
                 order.Fields["STATUS"].Value = "OPEN";
                 Assert.NotEqual(0, access.SaveTransactionData(tree, true, out string strMsg));

@@ -381,11 +381,12 @@ namespace DalteRia
         {
             Application app = Application;
             FieldEventArgs e = new FieldEventArgs(fld);
+            // The changed line is the current one, for the event's handlers as for the local join.
+            m_iCur = iLine;
+            Select(true, false);
             app.OnFldBeforeJoin(e);
             if ((e.EventState & (EventState.Join | EventState.Error)) != 0 || !app.IsAtomExist(fld.FieldDef.JoinAtomName, AtomType.Query))
                 return;
-            m_iCur = iLine;
-            Select(true, false);
             Connection conn = Node == null ? app.DataConnection : Node.DataConnection;
             SqlCursor cursor;
             int iResult = conn.Execute(app.GetAtomText(fld.FieldDef.JoinAtomName, AtomType.Query), SqlOptimization.Single, out cursor);
