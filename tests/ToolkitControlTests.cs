@@ -140,6 +140,19 @@ namespace DalteRia.Tests
                     Assert.Throws<ArgumentException>(() => box.Util.Rowset = new Rowset(m_app.RowsetDefs["CUSTOMER"])).Message);
                 box.Util.Dispose();
             }
+
+            // A control that takes only resource dispenser sessions refuses one made with Create + Init.
+            bool bNew;
+            Assert.NotNull(new SessionUtil(() => new DalteRia.Application("SALES", "ORDERENTRY", "REPOSITORY", "SALESDATA", "ADMIN", "admin", LanguageCode.English, 0, 0, 0, out bNew, null)).Application);
+            Assert.Throws<ApplicationException>(() => new SessionUtil(ToolkitApp.Open).Application);
+        }
+
+        /// <summary>The session of a control that takes only the resource dispenser's, as the application creates it.</summary>
+        class SessionUtil : ControlUtil
+        {
+            readonly Func<DalteRia.Application> m_create;
+            public SessionUtil(Func<DalteRia.Application> create) : base(null, new ControlUtilHelperBase(), true, ApplicationLongevityMode.ReferenceCounting, InitRegistrationMode.Explicit) { m_create = create; }
+            protected override DalteRia.Application CreateApplication(LanguageCode eLang, DalteRia.Application oldApp) { return m_create(); }
         }
     }
 }

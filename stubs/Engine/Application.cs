@@ -156,7 +156,8 @@ namespace DalteRia
                 SetCurrent(null);
         }
 
-        public int SessionId { get; private set; }
+        /// <summary>-1, or the session of the resource dispenser that opened the application.</summary>
+        public int SessionId { get; internal set; }
         public LanguageCode LanguageCode { get; private set; }
         public string SystemName { get; private set; }
         public string ProgramName { get; private set; }

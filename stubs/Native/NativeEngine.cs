@@ -31,6 +31,8 @@ internal partial class Module1
     static readonly Dictionary<int, PDNETMBOXREDIRECTB> s_dictMsgBoxRedirect = new Dictionary<int, PDNETMBOXREDIRECTB>();
     /// <summary>The applications the resource dispenser opened and that are not closed yet.</summary>
     static readonly List<Application> s_listResDisp = new List<Application>();
+    /// <summary>The session id the resource dispenser gave last.</summary>
+    static int s_iLastSessionId;
     static Dictionary<IntPtr, uint> s_dictMarkStart, s_dictMarkEnd;
 
     #region Library
@@ -143,8 +145,8 @@ internal partial class Module1
     #region Resource dispenser
 
     /// <summary>
-    /// Opens the program of papp: ProgStarting is raised, then the program starts; a failure is
-    /// shown in a message box and its code returned. 0 = open.
+    /// Opens the program of papp: ProgStarting is raised, then the program starts and gets a
+    /// session id of its own; a failure is shown in a message box and its code returned. 0 = open.
     /// </summary>
     internal static int RDOpenAppF(Application papp, string strSysName, string strPrgName, string strConnectName, string strDataConnectName, string strUserName, string strPassword, LanguageCode eLanguage, int iOpt, int iTimeToLive, int iWaitTime, ProgStartingEventHandler pProgStartingV)
     {
@@ -167,6 +169,7 @@ internal partial class Module1
             lock (s_listResDisp)
             {
                 s_listResDisp.Add(papp);
+                papp.SessionId = ++s_iLastSessionId;
             }
             return 0;
         }
