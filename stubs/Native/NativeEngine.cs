@@ -476,10 +476,7 @@ internal partial class Module1
     /// <summary>The value was changed in a control: every control of the field shows it again.</summary>
     internal static unsafe int FldSetChgF(_FldS * hFld, uint uNotif)
     {
-        foreach (NativeFldCtl fldCtl in s_listFldCtl.Where(c => c.m_hFld == (IntPtr)hFld).ToArray())
-        {
-            ShowValueV(fldCtl);
-        }
+        FldShowValueV(FromHandle<FieldDef>(hFld));
         return 0;
     }
 
