@@ -131,11 +131,12 @@ namespace DalteRia.Wizard.UI.Engine {
                 this.m_iCurStepIndex = iStepIndex;
                 ctStep.ShowStep(bFoward);
                 // The dialog grows where a visible step's fields, scaled to its font, reach past the panel.
-                Rectangle rcFields = Rectangle.Empty;
-                foreach (Control ctl in m_arrSteps[iStepIndex].Controls)
-                    rcFields = Rectangle.Union(rcFields, ctl.Bounds);
-                if (ctStep.IsVisibleStep)
+                if (ctStep.IsVisibleStep) {
+                    Rectangle rcFields = Rectangle.Empty;
+                    foreach (Control ctl in m_arrSteps[iStepIndex].Controls)
+                        rcFields = Rectangle.Union(rcFields, ctl.Bounds);
                     this.ClientSize += new Size(Math.Max(0, rcFields.Right - panelMain.Width), Math.Max(0, rcFields.Bottom - panelMain.Height));
+                }
                 UpdateValidationState();
                 UpdateButtonState();
             } catch (Exception ex) {
