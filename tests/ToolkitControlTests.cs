@@ -112,7 +112,6 @@ namespace DalteRia.Tests
             Assert.Same(m_app, label.Application);
             Assert.Equal("Welcome to order entry", label.Util.AtomText);
             label.AtomFullName.AtomName = "nope";
-            label.AtomFullName = label.AtomFullName;
             Assert.Equal("<?Text.NOPE?>", label.Util.AtomText);
 
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(AtmFullName));

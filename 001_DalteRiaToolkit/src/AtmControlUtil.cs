@@ -67,6 +67,7 @@ namespace DalteRia.Toolkit
 
         protected virtual void OnAtomFullNameChanged(object sender, EventArgs e)
         {
+            m_strAtomText = null;
             OnComplexPropertyChanged(typeof(AtmFullName));
         }
         #endregion
