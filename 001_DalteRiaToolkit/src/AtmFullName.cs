@@ -201,9 +201,9 @@ namespace DalteRia.Toolkit
 
                         cnstrInfo = val.GetType().GetConstructor(ctor_arg_types);
                         attributes = new ArrayList(2);
-                        // Split on the dot of the ToString form; a name with no dot gives only one
-                        // part.
-                        name = val.ToString().Split('.');
+                        // Split on the first dot of the ToString form; a name with no dot gives only
+                        // one part.
+                        name = val.ToString().Split(new char[] { '.' }, 2);
 
                         // Specify atom type
                         attributes.Add((AtomType) Enum.Parse(typeof (AtomType), name[0]));
