@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using DalteRia.Toolkit.CodeGen;
 using Xunit;
@@ -46,6 +47,11 @@ namespace DalteRia.Tests
                 "<~: \"a<b\" ~>");
             TemplateParserBase parser = new TemplateParserBase(null, null, false);
             Assert.Equal("Hello World!\n[10][20][30]\na&lt;b", parser.GenerateTemplate(strHello, out string strErr, new { Name = "World", Count = 3 }));
+            Assert.Null(strErr);
+            // A compiler warning (an unused local) does not stop the document; a global's type may
+            // nest generics.
+            Assert.Equal("ok 2", parser.GenerateTemplate(Write("warn.tmpl", "<~ int iUnused = 0; ~>ok <~= Map[\"a\"].Count ~>"), out strErr,
+                new { Map = new Dictionary<string, List<int>> { ["a"] = new List<int> { 1, 2 } } }));
             Assert.Null(strErr);
 
             // A generator's templates: a pragma include (a space before its end tag), the typed info

@@ -312,8 +312,8 @@ namespace DalteRia.Toolkit.CodeGen {
         // For example, "System.Collections.Generic.List`1[System.String]" becomes
         // "System.Collections.Generic.List<System.String>". The "+" used for nested types becomes
         // "." to give C# syntax.
-        string strGenSuffix = "`" + type.GetGenericArguments().Length.ToString();
-        strTypeName = strTypeName.Replace(strGenSuffix, "").Replace('[', '<').Replace(']', '>');
+        string strGenName = System.Text.RegularExpressions.Regex.Replace(type.GetGenericTypeDefinition().FullName, @"`\d+", "");
+        strTypeName = strGenName + "<" + String.Join(",", type.GetGenericArguments().Select(t => GetTypeName(t)).ToArray()) + ">";
       }
       else {
         strTypeName = type.ToString();
@@ -792,6 +792,7 @@ namespace DalteRia.Toolkit.CodeGen {
 
       // The in-memory generated assembly may need assemblies the runtime cannot locate. The
       // handler is removed in finally so it only applies during this call.
+      string strPrevCurrentDir = CurrentDirectory;
       AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
       try {
         string strTmpCurrentDir = CurrentDirectory;
@@ -812,9 +813,11 @@ namespace DalteRia.Toolkit.CodeGen {
         }
         else {
           results = CompileCSCode(strCode, m_bDebug);
-          if (results.Errors.Count != 0) {
+          if (results.Errors.HasErrors) {
             foreach (CompilerError err in results.Errors) {
-              LogError(err);
+              if (!err.IsWarning) {
+                LogError(err);
+              }
             }
             bError = true;
           }
@@ -860,6 +863,7 @@ namespace DalteRia.Toolkit.CodeGen {
       }
       finally {
         AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
+        CurrentDirectory = strPrevCurrentDir;
       }
       return (strGeneratedDoc);
     }
@@ -941,10 +945,11 @@ namespace DalteRia.Toolkit.CodeGen {
     /// <param name="strFileName">the template file path.  This file is a text file formatted in C# interlaced with CP constructs</param>
     /// <returns>true if no error was found</returns>
     public virtual bool ParseTemplate(string strFileName, params object[] arrGlbParams) {
+      int iErrCount = m_listCPError.Count;
       var generator = (TemplateParserBase)Clone();
       generator.GenerateDoc(strFileName, true, arrGlbParams);
       m_strGeneratedCode = generator.GeneratedCode;
-      return (generator.m_listCPError.Count == 0);
+      return (generator.m_listCPError.Count == iErrCount);
     }
 
     protected virtual void SaveContentToFile(string strOutFileName, string strContent) {
