@@ -92,6 +92,8 @@ namespace DalteRia.Tests
             Application app = ToolkitApp.Open();
             ControlTextTranslatorBase atoms = ControlTextTranslatorBase.CreateControlTextTranslator(app, new[] { "ORDER_FORM", "NO_SUCH_FOLDER" }, pairs);
             Assert.Equal(new[] { "Save", "Order", "Date" }, new[] { atoms.GetItemText("btnSave"), atoms.GetItemText("lblOrder"), atoms.GetItemText("lblDate") });
+            atoms.MergeDictionary(app, new[] { "ORDER_FORM" }, true);
+            Assert.Equal("Date", atoms.GetItemText("lblDate"));
             var anyCase = new ControlTextTranslatorBase(app, new[] { "ORDER_FORM" }, false);
             Assert.Equal("Customer", anyCase.GetItemText("LBLcustomer"));
             Assert.Equal("Atom array is empty", Assert.Throws<ApplicationException>(() => new ControlTextTranslatorBase(app)).Message);

@@ -237,6 +237,7 @@ namespace DalteRia.Toolkit
 
         public virtual void LoadNewDictionary(string[] arrTranslations, bool bCaseSensitive)
         {
+            m_bCaseSensitive = bCaseSensitive;
             m_hash.Clear();
 
             BuildTranslationDictionary(arrTranslations, bCaseSensitive);
@@ -244,12 +245,15 @@ namespace DalteRia.Toolkit
 
         public virtual void MergeDictionary(Application app, String[] arrAtomName, bool bCaseSensitive)
         {
+            ControlTextTranslatorBase fatherTranslator = m_fatherTranslator;
             string[] arrTranslations = ExtractTranslationsFromAtom(app, arrAtomName, bCaseSensitive);
+            m_fatherTranslator = fatherTranslator;
             BuildTranslationDictionary(arrTranslations, bCaseSensitive);
         }
 
         public virtual void MergeDictionary(string[] arrTranslations, bool bCaseSensitive)
         {
+            m_bCaseSensitive = bCaseSensitive;
             BuildTranslationDictionary(arrTranslations, bCaseSensitive);
         }
 
