@@ -138,6 +138,8 @@ namespace DalteRia.Tests
                 Assert.Contains("Cannot assign a \"CUSTOMER\" rowset to a field control that is bound to \"ORDER.STATUS\"",
                     Assert.Throws<ArgumentException>(() => box.Util.Rowset = new Rowset(m_app.RowsetDefs["CUSTOMER"])).Message);
                 box.Util.Dispose();
+                // The helper of a disposed control leaves the dispatcher, which goes with its last helper.
+                Assert.Null(ControlUtilHelperThick.EventDispatcher.Dispatcher);
             }
 
             // A control that takes only resource dispenser sessions refuses one made with Create + Init.

@@ -32,6 +32,11 @@ namespace DalteRia.Toolkit
         /// </summary>
         public override void Dispose()
         {
+            if (this.m_bAttached)
+            {
+                this.m_bAttached = false;
+                EventDispatcher.UnregisterEventHandler(this);
+            }
             if (this.m_fldSelector != null)
             {
                 this.m_fldSelector.Dispose();
@@ -391,9 +396,10 @@ namespace DalteRia.Toolkit
 
             public void CallSinkForAllCtls(UtilEventTypeE eEventType, EventArgs e)
             {
-                // This enumerates the live key collection. A sink that registers or unregisters
-                // during the call would make the enumeration throw.
-                foreach (ControlUtilHelperThick controlUtilHelper in m_dictFieldDefs.Keys)
+                // The keys are copied before iterating because a sink may register or unregister
+                // helpers while handling the event.
+                ControlUtilHelperThick[] toArray = new List<ControlUtilHelperThick>(m_dictFieldDefs.Keys).ToArray();
+                foreach (ControlUtilHelperThick controlUtilHelper in toArray)
                 {
                     this.CallSink(controlUtilHelper, eEventType, e);
                 }
