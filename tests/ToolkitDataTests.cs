@@ -78,7 +78,7 @@ namespace DalteRia.Tests
             // The search fields of a form become the filter; "open orders" is the global filter.
             var paramHelper = new ParamHelper(true);
             FilterOp eOp = FilterOp.Equal;
-            Assert.True(paramHelper.BuildParamList(new SearchField(m_app, "ORDERLINE", "PRODUCT", "chai"), null, ref eOp, out FieldDef fldDef, out string[] arrNames, out string[] arrValues));
+            Assert.True(paramHelper.BuildParamList(new SearchField(m_app, "ORDERLINE", "PRODUCT", "ch%"), null, ref eOp, out FieldDef fldDef, out string[] arrNames, out string[] arrValues));
             Assert.Equal(FilterOp.Like, eOp);
             Assert.Equal(new[] { "param1_PRODUCT" }, arrNames);
             FilterOp eBetween = FilterOp.Between;

@@ -28,13 +28,13 @@ namespace DalteRia.Toolkit
                           out string[] arrParamName, out string[] arrParamValue)
     {
       // With UseLike, Equal and Different on character fields become Like and NotLike, but only
-      // when the value holds no % or _, so a value already using wildcards keeps its operator.
+      // when the value holds % or _, so a value without wildcards keeps its operator.
       if(UseLike && 
          (eOperator == FilterOp.Equal || eOperator == FilterOp.Different) && 
          (fldDef.Type == FieldType.Char || fldDef.Type == FieldType.VarChar ||
           fldDef.Type == FieldType.LongVarChar) && 
-         strParamValue.IndexOf(WILDCHAR_ANY) == -1 && 
-         strParamValue.IndexOf(WILDCHAR_ONE) == -1)
+         (strParamValue.IndexOf(WILDCHAR_ANY) != -1 || 
+          strParamValue.IndexOf(WILDCHAR_ONE) != -1))
       {
         // The operator is passed by ref so the caller sees the switched operator and builds the
         // matching clause.
