@@ -473,8 +473,8 @@ namespace DalteRia.Toolkit.Remoting
                 else
                 {
                     // Only the first server error becomes the message; a failure that returns no
-                    // errors gives an empty message, while a null array here would throw.
-                    strDBErrMessage = (arrErrors.Length == 0 ? "" : arrErrors[0].Msg);
+                    // errors, or no error array, gives an empty message.
+                    strDBErrMessage = (arrErrors == null || arrErrors.Length == 0 ? "" : arrErrors[0].Msg);
                 }
 
                 TransferErrorList(rowsetTree.Application, arrErrors);
