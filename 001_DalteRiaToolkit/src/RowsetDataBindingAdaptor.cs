@@ -173,7 +173,10 @@ namespace DalteRia.Toolkit
 				// The rowset deletes its current line, so the added line must be selected first.
 				// The resulting LineDeleted event clears m_rowsetLineAdded.
 				m_rowsetLineAdded.SelectThisLine();
-				m_rs.DeleteLine();
+				if (m_bShowDeletedLine)
+					m_rs.RemoveLine();
+				else
+					m_rs.DeleteLine();
 			}
 		}
 
@@ -186,10 +189,11 @@ namespace DalteRia.Toolkit
 				m_dictRowsetLine.Add(m_rowsetLineAdded.Bookmark, m_rowsetLineAdded);
 				if (m_listSortedLines != null)
 					m_listSortedLines.Add(m_rowsetLineAdded);
-				int iLine = this.IndexOf(m_rowsetLineAdded);
+				RowsetLine lineAdded = m_rowsetLineAdded;
 				// Cleared before notifying, so handlers see a committed line and not a pending
 				// one.
 				m_rowsetLineAdded = null;
+				int iLine = this.IndexOf(lineAdded);
 				OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, iLine));
 			}
 		}
@@ -270,9 +274,9 @@ namespace DalteRia.Toolkit
 				// removed, the scan settles on line 2 and the result is its undeleted index plus
 				// one.
 				iLineNb--;
-				// The loop stops at 0 without testing line 0, so a deleted line 0 still maps to
-				// undeleted index UndelLineFromLine(0) + 1.
-				while (iLineNb > 0 && m_rs.ThisLineState(iLineNb) == LineState.Deleted)
+				// The loop also tests line 0, so when every earlier line is deleted the scan ends
+				// at -1 and the index is 0.
+				while (iLineNb >= 0 && m_rs.ThisLineState(iLineNb) == LineState.Deleted)
 					iLineNb--;
 				if (iLineNb < 0)
 					iDeletedLineNb = 0;	// 0 is the index of the deleted line when line 0 is deleted, iLine==-1
