@@ -474,9 +474,9 @@ namespace DalteRia.Toolkit
     /// <returns>The hash code.</returns>
     public override int GetHashCode()
     {
-      // Keeps reference hashing while Equals compares values, so two equal clauses can hash
-      // differently; do not use them as dictionary keys expecting value lookup.
-      return base.GetHashCode();
+      // Based on the number of children, or of fields, and on And/Or, which Equals compares.
+      int iCount = (this.ChildFilterClause != null ? this.ChildFilterClause.Length : (this.FieldNameArray != null ? this.FieldNameArray.Length : 0));
+      return iCount ^ ((int)this.AndOr << 16);
     }
   }
 }

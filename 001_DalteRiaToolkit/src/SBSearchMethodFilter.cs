@@ -187,7 +187,7 @@ namespace DalteRia.Toolkit
         /// <returns>Hash code.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return FilterClause == null ? 0 : FilterClause.GetHashCode();
         }
 
         /// <summary>
