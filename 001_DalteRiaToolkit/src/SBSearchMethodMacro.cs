@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using System.Runtime.CompilerServices;
 using System;
 using System.Xml.Serialization;
 
@@ -124,8 +125,9 @@ namespace DalteRia.Toolkit
     /// <returns>The hash code.</returns>
     public override int GetHashCode()
     {
-      // Reference hash while Equals compares values; equal instances may hash differently.
-      return base.GetHashCode();
+      // Based on the macro instance and the number of values, both of which Equals compares.
+      int iNbParamValue = (this.ParamValueArray != null ? this.ParamValueArray.Length : 0);
+      return RuntimeHelpers.GetHashCode(this.Macro) ^ iNbParamValue;
     }
   }
 }
