@@ -15,9 +15,25 @@ namespace DalteRia.Toolkit
       return (null);
     }
     protected static System.Type[] ExtraTypes = new System.Type[]{};
+    private static readonly Dictionary<Type, XmlSerializer> SerializerCache = new Dictionary<Type, XmlSerializer>();
+    private static System.Type[] CachedExtraTypes;
     protected static XmlSerializer CreateSerializer(Type type)
     {
-      return new XmlSerializer(type, ExtraTypes);
+      lock (SerializerCache)
+      {
+        if (CachedExtraTypes != ExtraTypes)
+        {
+          SerializerCache.Clear();
+          CachedExtraTypes = ExtraTypes;
+        }
+        XmlSerializer serializer;
+        if (!SerializerCache.TryGetValue(type, out serializer))
+        {
+          serializer = new XmlSerializer(type, ExtraTypes);
+          SerializerCache[type] = serializer;
+        }
+        return serializer;
+      }
     }
     /// <summary>
     /// Called after each item has been read back from its serialized form and added.
@@ -116,9 +132,10 @@ namespace DalteRia.Toolkit
         }
         catch (Exception ex)
         {
-          // A failing entry shows a message box and writing continues with the next key; an item
-          // element may be left partly written.
+          // A failing entry shows a message box and the exception is passed on, so the write
+          // stops rather than producing incomplete output.
           MessageBox.Show((ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+          throw;
         }
       }
     }
