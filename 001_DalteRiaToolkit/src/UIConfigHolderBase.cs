@@ -172,10 +172,10 @@ namespace DalteRia.Toolkit
          get { return m_xmlDoc; }
          protected set
          {
-            // Every document gets a root element: one with no child nodes receives an empty "REP"
+            // Every document gets a root element: one with no root element receives an empty "REP"
             // element, because FindNode and FindNodeUsingAttribute append to and search
             // DocumentElement. A null value is not accepted, since its child nodes are read.
-            if (value.ChildNodes.Count == 0)
+            if (value.DocumentElement == null)
             {
                var node = value.CreateNode(XmlNodeType.Element, "REP", "");
                if (node != null)
