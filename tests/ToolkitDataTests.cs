@@ -34,6 +34,7 @@ namespace DalteRia.Tests
         {
             Assert.Equal("WHERE (STATUS = 'O') AND (CUSTID = :C)", Util.MergeWhereClause("where STATUS = 'O'", "WHERE CUSTID = :C", Util.WhereMergeTypeE.And));
             Assert.Equal("WHERE CUSTID = :C", Util.MergeWhereClause("  ", "WHERE CUSTID = :C", Util.WhereMergeTypeE.Or));
+            Assert.Equal("WHERE CUSTID = :C", Util.MergeWhereClause("WHERE CUSTID = :C", null, Util.WhereMergeTypeE.And));
             Assert.Equal("[A],[B]", Util.FormatStringList(new ArrayList { "A", "B" }, "[", "]"));
             Assert.Equal("ORDER.CUSTID", Util.ExtractParamName("CUSTID = :ORDER.CUSTID)", 10));
             Assert.Equal("Order_x0020_Line", Util.XmlNameEncode("Order Line"));

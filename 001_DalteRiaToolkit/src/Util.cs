@@ -638,12 +638,12 @@ namespace DalteRia.Toolkit
             bool bRet = ValidateRowset(rsTree.RootRowset, ccRowset, bStopOnErr);
 
             // Tree-level validation is skipped only when stopping on error and the rowsets already
-            // failed; when it runs, its result replaces the earlier one.
+            // failed; when it runs, a failure from either check makes the result false.
             if (bRet || !bStopOnErr)
             {
                 RowsetTreeEventArgs args = new RowsetTreeEventArgs(rsTree, EventState.CONTINUE, -1);
                 ccRowsetTree.CCRowsetTreeValidate(args);
-                bRet = args.EventState == EventState.CONTINUE;
+                bRet = bRet && args.EventState == EventState.CONTINUE;
             }
 
             return bRet;
@@ -940,6 +940,9 @@ namespace DalteRia.Toolkit
         private static string RemoveWhere(string strWhere)
         {
             string ret;
+
+            if (strWhere == null)
+                return string.Empty;
 
             string strTemp = strWhere.ToUpper();
 
