@@ -169,10 +169,10 @@ namespace DalteRia.Wizard.Generator.Info
             writer.WriteAttributeString("Name", Name);
 			writer.WriteAttributeString("IsPresent", IsPresent.ToString());
 			
-			// TransactionNode must be set before writing, since its definition name and node name
-			// are always written.
-			writer.WriteAttributeString("TransactionRowsetTreeDef", TransactionNode.RowsetTreeDef.Name);
-			writer.WriteAttributeString("TransactionNode", TransactionNode.Name);
+			// The definition name and node name are always written; an unset TransactionNode
+			// is written as empty names.
+			writer.WriteAttributeString("TransactionRowsetTreeDef", TransactionNode != null ? TransactionNode.RowsetTreeDef.Name : String.Empty);
+			writer.WriteAttributeString("TransactionNode", TransactionNode != null ? TransactionNode.Name : String.Empty);
             
             // The Nodes wrapper is written only when there are children; ReadXml treats a missing
             // wrapper as no children.
