@@ -329,7 +329,7 @@ namespace DalteRia.Wizard.Generator.Info
 						{
 							//This node does not branch the tab control
 							//Find the first inside
-							if(!this.CreateTabControl)
+							if(!node.CreateTabControl)
 							{
 								foundNode = node.GetFirstNodeIncludedInParentTabControl();
 							}
@@ -463,7 +463,7 @@ namespace DalteRia.Wizard.Generator.Info
 			}
 			if(tabControlNode!=null)
 			{
-				if(TabInclusion == FormTabInclusion.InItsTabControl)
+				if(tabControlNode.TabInclusion == FormTabInclusion.InItsTabControl)
 				{
 					listOfNodesInTheSameTabControl.Add(tabControlNode);
 				}
