@@ -439,7 +439,7 @@ namespace DalteRia.Wizard.Generator.Info
 				foreach (RowsetDef rowsetDef in app.RowsetDefs)
 				{
                     string strName = string.Format("{0}{1}.{2}", RowsetClassPrefix, HelperTI.PurifyRowsetName(rowsetDef.AlternateName), strExt);
-					if (! listSource.Contains(strName))
+					if (listSource.Contains(strName))
 						listRowsetDef.Add(rowsetDef.Name);
 				}
 
