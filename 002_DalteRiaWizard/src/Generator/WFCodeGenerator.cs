@@ -977,9 +977,9 @@ namespace DalteRia.Wizard.Generator
 
                     // A parent that is not a registered control is outside this form's generated
                     // code. It gets its own "add to parent" snippet, built once per distinct
-                    // parent name, case-insensitively. A null ParentName used as a dictionary key
-                    // throws ArgumentNullException.
-                    if (!m_dictControls.ContainsKey(strParentName) && !m_dictAddClose.ContainsKey(strParentName))
+                    // parent name, case-insensitively. A null ParentName is skipped, as top-level
+                    // controls are already added in InitializeComponent.
+                    if (strParentName != null && !m_dictControls.ContainsKey(strParentName) && !m_dictAddClose.ContainsKey(strParentName))
                     { 
                         // Add to another parent
                         strCode = GenerateCode(provider, strParentName, true, true);
