@@ -381,21 +381,28 @@ namespace DalteRia.Wizard.UI.Steps
                 }
                 // A connection the application already holds is reused. Only one opened here is
                 // disposed here.
-                Connection cnx = app.Connections.Find(cboConnection.Text, null);
+                Connection cnx = null;
                 bool bShouldDeleteConnection = false;
-                if (cnx == null)
+                try
                 {
-                    cnx = app.Connections.Open(cboConnection.Text);
-                    bShouldDeleteConnection = true;
+                    cnx = app.Connections.Find(cboConnection.Text, null);
+                    if (cnx == null)
+                    {
+                        cnx = app.Connections.Open(cboConnection.Text);
+                        bShouldDeleteConnection = true;
+                    }
+
+                    FillCombo(cnx, cboProgram, "SELECT APPNAME FROM SYSTAPP WHERE APPSYSTNAME=:P1", new string[] { cboSystem.Text });
                 }
+                catch { }
+                finally
+                {
+                    if (bShouldDeleteConnection)
+                        cnx.Dispose();
 
-                FillCombo(cnx, cboProgram, "SELECT APPNAME FROM SYSTAPP WHERE APPSYSTNAME=:P1", new string[] { cboSystem.Text });
-
-                if (bShouldDeleteConnection)
-                    cnx.Dispose();
-
-                if (bShouldDeleteApp)
-                    app.Dispose();
+                    if (bShouldDeleteApp)
+                        app.Dispose();
+                }
             }
 
             m_wizUIEngine.UpdateValidationState();
