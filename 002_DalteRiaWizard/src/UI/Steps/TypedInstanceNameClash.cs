@@ -85,9 +85,9 @@ namespace DalteRia.Wizard.UI.Steps
             m_nameClashRowset = new ClassNameClash(typeRowsetBase, strLanguage);
             m_nameClashPoco = new ClassNameClash(typePoco, strLanguage);
 
-            m_dicNSTypedInstances = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
-            m_dicNSRemoting = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
-            m_dicNSInternal = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
+            m_dicNSTypedInstances = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
+            m_dicNSRemoting = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
+            m_dicNSInternal = new Dictionary<string, ClassNameClash.ClashObjectType>(50, eLanguage == Generator.Info.Language.VBasic ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
 
             m_tiInfo = tiInfo;
             ErrorList = new List<ErrorInfo>();
@@ -261,11 +261,11 @@ namespace DalteRia.Wizard.UI.Steps
         private void CheckRowsetTreeTI(RowsetTreeDefNode node)
         {
             string strName;
-            string strPrefix = m_nameClashRowset.Type.Name + ".";
+            string strPrefix = m_nameClashRowsetTree.Type.Name + ".";
             strName = GetRowsetPropName(node);
 
             ClassNameClash.ClashObjectType eClashType;
-            if (m_nameClashRowset.IsNameUsed(strName, out eClashType))
+            if (m_nameClashRowsetTree.IsNameUsed(strName, out eClashType))
                 ErrorList.Add(new ErrorInfo(node.RowsetTreeDef.Name + "." + node.RowsetDef.Name, SourceType.TIRowsetProperty, strPrefix + strName, eClashType));
 
             foreach (RowsetTreeDefNode nodeChild in node.Nodes)
