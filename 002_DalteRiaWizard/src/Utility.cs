@@ -666,9 +666,9 @@ namespace DalteRia.Wizard
 							Directory.CreateDirectory(strDest);
 						}
 
-						// The call for a subdirectory uses the overload without a project, so
-						// files found below the top level are never added to the project.
-						CopyDirectory(strSrc, strSearchPattern, strDest, eReplaceMode, bRecursive);
+						// The call for a subdirectory passes the same project, so files found
+						// below the top level are also added to the project.
+						CopyDirectory(strSrc, strSearchPattern, strDest, project, eReplaceMode, bRecursive);
 					}
 				}
 
