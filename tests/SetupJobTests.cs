@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DalteRia.Tests
@@ -138,7 +139,10 @@ namespace DalteRia.Tests
             Assert.Equal(2, folders.Length);
             Assert.All(folders, key => Assert.Contains(Path.Combine(basePath, "bin/sdnet/v40/public") + "</value>", key));
 
-            // Already installed (1001): setup uninstalls the package and installs it again.
+            // Already installed (1001): setup uninstalls the package and installs it again, from a
+            // configuration that holds only the toolbox.
+            string config = Path.Combine(basePath, "bin/sdnet/DalteRia.setup");
+            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "<(AddIn|Wizard)Info>.*?</\\1Info>", "", RegexOptions.Singleline));
             Assert.Contains("VS2010: The toolbox has been registred for FW4_0", Setup(true, "-i", "-oT", "-tVS2010"));
 
             Assert.Contains("VS2010: The toolbox has been unregistred for FW4_0", Setup(true, "-u", "-oT"));

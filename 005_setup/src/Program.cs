@@ -565,7 +565,7 @@ namespace setup
 				SetupWizard.WizardInfo[] wizardInfoList = setupConfig.WizardInfoList;
 
 				// Be sure that at least one setup info is found
-				if ((addInInfoList.Length == 0) && (visualisersInfoList.Length == 0) && (wizardInfoList.Length == 0)) 
+				if ((addInInfoList.Length == 0) && (toolboxInfoList.Length == 0) && (visualisersInfoList.Length == 0) && (wizardInfoList.Length == 0)) 
 				   {
 				   Console.WriteLine("No configuration files found.");
 				   bSuccess = false;
