@@ -456,13 +456,15 @@ namespace setup
             Log.LogDiag(string.Format("Starting process {0} with argument {1}", strExe, strArguments));
             using(System.Diagnostics.Process exeProcess = System.Diagnostics.Process.Start(startInfo))
             {
-               // Waits for exit before reading either pipe; a child that writes enough to fill a
-               // pipe buffer blocks here and never exits.
-               exeProcess.WaitForExit();
-               // Stderr is read fully before stdout, so both streams are logged only after the
-               // process has ended.
-               string strError = exeProcess.StandardError.ReadToEnd();
+               // Stderr is collected asynchronously while stdout is read, so neither pipe can fill
+               // up; both streams are logged only after the process has ended.
+               System.Text.StringBuilder sbError = new System.Text.StringBuilder();
+               exeProcess.ErrorDataReceived += (sender, args) => { if (args.Data != null) { lock (sbError) { sbError.AppendLine(args.Data); } } };
+               exeProcess.BeginErrorReadLine();
                string strOutput = exeProcess.StandardOutput.ReadToEnd();
+               exeProcess.WaitForExit();
+               string strError;
+               lock (sbError) { strError = sbError.ToString(); }
                iResult = exeProcess.ExitCode;
 
                Log.LogDiag("Process return the exit code " + iResult.ToString());
