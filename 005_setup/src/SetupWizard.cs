@@ -391,16 +391,20 @@ namespace setup
                 strRegFile = Path.Combine(strZipPath, strRegFile);
             }
             Boolean bRes;
+            String strTempRegFile = null;
             try
             {
                 // The registry file is never applied directly. A copy with its tags filled in is
                 // written to a temp file and applied, and the finally block removes that copy.
-                strRegFile = CreateTempRegFile(strRegFile, eVersion);
-                bRes = ExecuteReg(strRegFile) == 0;
+                strTempRegFile = CreateTempRegFile(strRegFile, eVersion);
+                bRes = ExecuteReg(strTempRegFile) == 0;
             }
             finally
             {
-                File.Delete(strRegFile);
+                if (strTempRegFile != null)
+                {
+                    File.Delete(strTempRegFile);
+                }
             }
             return bRes;
         }
@@ -660,6 +664,11 @@ namespace setup
                                                 // This records which versions actually lost a file.
                                                 // Only those get the connector removed and the
                                                 // template list refreshed below.
+                                                eVsUninstalled |= vsInfo.m_eVersionMask;
+                                            }
+                                            else if (Directory.Exists(strDestFileName))
+                                            {
+                                                Directory.Delete(strDestFileName, true);
                                                 eVsUninstalled |= vsInfo.m_eVersionMask;
                                             }
                                             else
