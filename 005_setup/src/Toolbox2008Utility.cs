@@ -80,8 +80,8 @@ namespace setup
                 }
                 catch (COMException ex)
                 {
-                    // This code is the only one that counts as "busy, try again".
-                    if (ex.ErrorCode == unchecked((int)0x80010106))
+                    // These codes are the only ones that count as "busy, try again".
+                    if (ex.ErrorCode == unchecked((int)0x80010001) || ex.ErrorCode == unchecked((int)0x8001010A))
                     {
                         nAttempt--;
                         if (nAttempt != 0)
@@ -91,7 +91,7 @@ namespace setup
                     }
                     else
                     {
-                        nAttempt = 0;		// leave on any exception
+                        throw;		// leave on any exception
                     }
                 }
             } while (nAttempt != 0);
@@ -116,7 +116,7 @@ namespace setup
                 }
                 catch (COMException ex)
                 {
-                    if (ex.ErrorCode == unchecked((int)0x80010106))
+                    if (ex.ErrorCode == unchecked((int)0x80010001) || ex.ErrorCode == unchecked((int)0x8001010A))
                     {
                         nAttempt--;
                         if (nAttempt != 0)
@@ -126,7 +126,7 @@ namespace setup
                     }
                     else
                     {
-                        nAttempt = 0;		// leave on any exception
+                        throw;		// leave on any exception
                     }
                 }
             } while (nAttempt != 0);
@@ -447,8 +447,14 @@ namespace setup
                     if (DTE != null)
                     {
                         // Quit runs even after an error, so the instance this method started does
-                        // not stay alive.
-                        InvokeMethod(DTE, "Quit");
+                        // not stay alive; a failed Quit is ignored.
+                        try
+                        {
+                            InvokeMethod(DTE, "Quit");
+                        }
+                        catch (COMException)
+                        {
+                        }
                     }
                     m_msgFilter.Revoke();
                 }
@@ -520,7 +526,13 @@ namespace setup
                     // Close DTE
                     if (DTE != null)
                     {
-                        InvokeMethod(DTE, "Quit");
+                        try
+                        {
+                            InvokeMethod(DTE, "Quit");
+                        }
+                        catch (COMException)
+                        {
+                        }
                     }
                 }
             }
