@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Jobs 2, 3 and 4: the engine's message boxes, failed logins, threading mode, close-all and memory trace.</summary>
+    /// <summary>The engine's message boxes, failed logins, threading mode, close-all and memory trace.</summary>
     [Collection("Runtime")]
     public class RuntimeApplicationTests : IDisposable
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace DalteRia.Tests
 {
     /// <summary>
-    /// Job 1: the design-time application of the active project, as ControlUtil asks for it with its
+    /// The design-time application of the active project, as ControlUtil asks for it with its
     /// site. The site hands out the Visual Studio project item (service EnvDTE.ProjectItem) of a
     /// project of the Visual Studio stand-in (stubs/VisualStudio), which DTEHelper walks by late binding.
     /// </summary>

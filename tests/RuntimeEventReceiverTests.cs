@@ -7,7 +7,7 @@ using Xunit;
 namespace DalteRia.Tests
 {
     /// <summary>
-    /// Job 6: once the native library has started in a domain, unloading the domain runs
+    /// Once the native library has started in a domain, unloading the domain runs
     /// SDEventReceiver's handler: the domain's message boxes are no longer redirected and the
     /// resource dispenser closes its applications.
     /// </summary>

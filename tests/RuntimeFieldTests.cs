@@ -7,7 +7,7 @@ using Xunit;
 namespace DalteRia.Tests
 {
     /// <summary>
-    /// Job 5: DalteRiaField on a form, with DalteRiaFieldHelper building the control of the field's
+    /// DalteRiaField on a form, with DalteRiaFieldHelper building the control of the field's
     /// type through the native engine, and the control's notifications coming back as the field's
     /// value and events.
     /// </summary>

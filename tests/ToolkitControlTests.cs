@@ -57,7 +57,7 @@ namespace DalteRia.Tests
         }
     }
 
-    /// <summary>Jobs 13 and 14: a grid bound to a rowset, and controls joined to the application session.</summary>
+    /// <summary>A grid bound to a rowset, and controls joined to the application session.</summary>
     [Collection("Runtime")]
     public class ToolkitControlTests : ToolkitAppTests
     {

@@ -25,7 +25,7 @@ namespace DalteRia.Tests
         public void DalteRiaReset() { }
     }
 
-    /// <summary>Jobs 4, 9, 10, 11 and 12: SQL, selection buffers, transactions and integrity on the stand-in's data.</summary>
+    /// <summary>SQL, selection buffers, transactions and integrity on the stand-in's data.</summary>
     [Collection("Runtime")]
     public class ToolkitDataTests : ToolkitAppTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace DalteRia.Tests
 {
     /// <summary>
-    /// Job 5: the toolkit finds the install folder in the registry key that setup.exe -i -oR writes,
+    /// The toolkit finds the install folder in the registry key that setup.exe -i -oR writes,
     /// through advapi32 (the stand-in of stubs/Win32Native, mapped by DalteRia.Toolkit.dll.config).
     /// </summary>
     [Collection("Runtime")]

@@ -110,7 +110,7 @@ namespace DalteRia.Tests
         public override int ReadUsingMacro(RowsetTree rsTreeSB, RowsetTreeDef rsTreeDefTrans, SBFilterClause filterClauseGlobal, string strMacroName, string[] arrParamValue, out SerializableError[] arrErrors) { throw new NotSupportedException(); }
     }
 
-    /// <summary>Jobs 15 and 16: object graphs to and from rowset trees, and remote data access through them.</summary>
+    /// <summary>Object graphs to and from rowset trees, and remote data access through them.</summary>
     [Collection("Runtime")]
     public class ToolkitPocoTests : ToolkitAppTests
     {

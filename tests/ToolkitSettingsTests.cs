@@ -38,7 +38,7 @@ namespace DalteRia.Tests
         }
     }
 
-    /// <summary>Jobs 7 and 8: UI settings in an XML file, control texts from key=value lists and atoms.</summary>
+    /// <summary>UI settings in an XML file, control texts from key=value lists and atoms.</summary>
     [Collection("Runtime")]
     public class ToolkitSettingsTests : IDisposable
     {

@@ -22,7 +22,7 @@ namespace DalteRia.Tests
         public object Clone() { return new CodeHelpers(); }
     }
 
-    /// <summary>Job 1: text from code templates, as a generator writes its files.</summary>
+    /// <summary>Text from code templates, as a generator writes its files.</summary>
     public class ToolkitTemplateTests : IDisposable
     {
         readonly string m_strDir = Path.Combine(Path.GetTempPath(), "dalteria-tmpl-" + Guid.NewGuid().ToString("N"));

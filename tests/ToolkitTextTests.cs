@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Jobs 2, 3 and 6: the toolkit's helpers that need no application.</summary>
+    /// <summary>The toolkit's helpers that need no application.</summary>
     public class ToolkitTextTests
     {
         [Fact]

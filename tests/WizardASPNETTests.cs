@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 4: the ASP.NET wizard run by the host, as a new item and as a new project.</summary>
+    /// <summary>The ASP.NET wizard run by the host, as a new item and as a new project.</summary>
     [Collection("Runtime")]
     public class WizardASPNETTests
     {

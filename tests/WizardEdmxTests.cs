@@ -12,7 +12,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 7, the entity model wizard run by the host; the entity model step's check of a POCO type
+    /// <summary>The entity model wizard run by the host; the entity model step's check of a POCO type
     /// against the transaction rowset tree.</summary>
     [Collection("Runtime")]
     public class WizardEdmxTests : System.IDisposable

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Jobs 8 to 11, which every wizard shares: the template editor's contexts, the saved answers, the name clash check and the replacing mode.</summary>
+    /// <summary>What every wizard shares: the template editor's contexts, the saved answers, the name clash check and the replacing mode.</summary>
     [Collection("Runtime")]
     public class WizardJobTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 5: the ASP.NET MVC wizard run by the host for MVC 2, 4 and 5, and without a version.</summary>
+    /// <summary>The ASP.NET MVC wizard run by the host for MVC 2, 4 and 5, and without a version.</summary>
     [Collection("Runtime")]
     public class WizardMVCTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 6: the typed instance wizard run by the host, as a new item.</summary>
+    /// <summary>The typed instance wizard run by the host, as a new item.</summary>
     [Collection("Runtime")]
     public class WizardTITests
     {

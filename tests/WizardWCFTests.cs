@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 3: the WCF wizard, from setup's multi-project template, run by the host.</summary>
+    /// <summary>The WCF wizard, from setup's multi-project template, run by the host.</summary>
     [Collection("Runtime")]
     public class WizardWCFTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 1: the Windows Forms wizard, from setup's item template, run by the host.</summary>
+    /// <summary>The Windows Forms wizard, from setup's item template, run by the host.</summary>
     [Collection("Runtime")]
     public class WizardWFTests
     {

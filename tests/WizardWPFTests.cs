@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalteRia.Tests
 {
-    /// <summary>Job 2: the WPF wizard, from setup's templates, run by the host.</summary>
+    /// <summary>The WPF wizard, from setup's templates, run by the host.</summary>
     [Collection("Runtime")]
     public class WizardWPFTests
     {
