@@ -9,7 +9,7 @@ internal partial class Module1
     /// Set once the process exits (SDEventReceiver): from then on handles are no longer turned back
     /// into objects.
     /// </summary>
-    internal static bool rj = false;
+    internal static bool bProcessExited = false;
 
     /// <summary>
     /// Body of the 12-argument Application constructor: the resource dispenser opens the session of
@@ -33,7 +33,7 @@ internal partial class Module1
         }
 
         bNewInst = true;
-        vw(papp);
+        EnsureApplicationNativeInternal(papp);
         Thread.SetData(global::DalteRia.Internal.ApplicationNativeInternal.m_appSlot, papp);
     }
 
@@ -72,19 +72,19 @@ internal partial class Module1
     /// <summary>
     /// An application taken again from the pool becomes the application of this thread.
     /// </summary>
-    internal static void wa(global::DalteRia.Application app)
+    internal static void SetThreadApplication(global::DalteRia.Application app)
     {
-        vw(app);
+        EnsureApplicationNativeInternal(app);
         Thread.SetData(global::DalteRia.Internal.ApplicationNativeInternal.m_appSlot, app);
     }
 
     /// <summary>
     /// Creates an application from a connection profile: the resource set given, else the
     /// connection resource found from typeRes (DNetGetResSetP), else the program's configuration
-    /// (vx). A language other than Default replaces the profile's. appOld is kept when it is already
-    /// that session. Null when the profile names no system or program.
+    /// (GetConfigSetting). A language other than Default replaces the profile's. appOld is kept
+    /// when it is already that session. Null when the profile names no system or program.
     /// </summary>
-    internal static global::DalteRia.Application wb(Type typeRes, IServiceProvider sp, ResourceSet rs, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDesign, global::DalteRia.LanguageCode eLanguage, global::DalteRia.Application appOld, global::DalteRia.ProgStartingEventHandler delProgStarting)
+    internal static global::DalteRia.Application CreateApplicationFromProfile(Type typeRes, IServiceProvider sp, ResourceSet rs, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDesign, global::DalteRia.LanguageCode eLanguage, global::DalteRia.Application appOld, global::DalteRia.ProgStartingEventHandler delProgStarting)
     {
         if (rs == null)
         {
@@ -111,7 +111,7 @@ internal partial class Module1
         if (appOld != null && appOld.IsProgramStarted() &&
             appOld.IsThisInstance(strSysName, strPrgName, strConnectName, strUserName, strPassword, eLanguage, 4096, strDataConnectName))
         {
-            wa(appOld);
+            SetThreadApplication(appOld);
             return appOld;
         }
 
@@ -121,7 +121,7 @@ internal partial class Module1
 
     static string ProfileValue(ResourceSet rs, string strName)
     {
-        return rs != null ? rs.GetString(strName, true) : vx(strName);
+        return rs != null ? rs.GetString(strName, true) : GetConfigSetting(strName);
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ internal partial class Module1
     /// field's mouse events, and a focus the helper asked to ignore is swallowed. False stops the
     /// message before the control's own procedure; result is then what the window procedure returns.
     /// </summary>
-    internal static unsafe bool wv(HWND__ * hWnd, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCombo, uint iMsg, ref uint wParam, int lParam, ref int result)
+    internal static unsafe bool PreProcessHookedMsg(HWND__ * hWnd, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCombo, uint iMsg, ref uint wParam, int lParam, ref int result)
     {
         global::DalteRia.DalteRiaField dalteRiaField = Control.FromChildHandle((IntPtr)(void *)GetParent(hWnd)) as global::DalteRia.DalteRiaField;
         global::DalteRia.Internal.DalteRiaFieldHelper dalteRiaFieldHelper = dalteRiaField == null ? null : dalteRiaField.m_helper as global::DalteRia.Internal.DalteRiaFieldHelper;
@@ -153,7 +153,7 @@ internal partial class Module1
     /// Post-processing after the control's own procedure: a combo's edit or list wants every key,
     /// so that the field, not the dialog, handles Return, Tab and the arrows.
     /// </summary>
-    internal static unsafe bool ww(HWND__ * hWnd, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCombo, uint iMsg, ref uint wParam, int lParam, ref int result)
+    internal static unsafe bool PostProcessHookedMsg(HWND__ * hWnd, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCombo, uint iMsg, ref uint wParam, int lParam, ref int result)
     {
         if (iMsg == WM_GETDLGCODE && bCombo)
         {

@@ -50,7 +50,7 @@ internal partial class Module1
         return e;
     }
 
-    internal static global::DalteRia.Internal.ApplicationNativeInternal vw(global::DalteRia.Application app)
+    internal static global::DalteRia.Internal.ApplicationNativeInternal EnsureApplicationNativeInternal(global::DalteRia.Application app)
     {
         global::DalteRia.Internal.ApplicationNativeInternal applicationNativeInternal = (global::DalteRia.Internal.ApplicationNativeInternal)global::DalteRia.Internal.NativeInterfaceImpl.Utility.GetApplicationNativeInternal(app);
         if (applicationNativeInternal == null)
@@ -96,7 +96,7 @@ internal partial class Module1
         SetFreezeDesignerV(bValue);
     }
 
-    internal static string vx(string strSettingName)
+    internal static string GetConfigSetting(string strSettingName)
     {
         string text = null;
         // With no entry assembly, such as when hosted by unmanaged code, the executable
@@ -147,7 +147,7 @@ internal partial class Module1
         return text;
     }
 
-    internal static ResourceSet vy(Assembly assem)
+    internal static ResourceSet FindInfoResourceSet(Assembly assem)
     {
         int num = 0;
         ResourceSet resourceSet = null;
@@ -190,7 +190,7 @@ internal partial class Module1
         {
             while (type != null)
             {
-                resourceSet = vy(type.Assembly);
+                resourceSet = FindInfoResourceSet(type.Assembly);
                 if (resourceSet != null)
                 {
                     break;
@@ -203,7 +203,7 @@ internal partial class Module1
                 Assembly entryAssembly = Assembly.GetEntryAssembly();
                 if (entryAssembly != null)
                 {
-                    resourceSet = vy(entryAssembly);
+                    resourceSet = FindInfoResourceSet(entryAssembly);
                 }
                 if (resourceSet == null)
                 {
@@ -230,7 +230,7 @@ internal partial class Module1
                             {
                                 if (!entryAssembly.IsDynamic && string.Compare(entryAssembly.Location, 0, text, 0, text.Length, true) == 0)
                                 {
-                                    resourceSet = vy(entryAssembly);
+                                    resourceSet = FindInfoResourceSet(entryAssembly);
                                     if (resourceSet != null)
                                     {
                                         break;
@@ -261,7 +261,7 @@ internal partial class Module1
         object result;
         // After the flag is set, null is returned without reading the handle, so callers must be
         // ready to get null here.
-        if (rj)
+        if (bProcessExited)
         {
             result = null;
         }
@@ -349,7 +349,7 @@ internal partial class Module1
 
     internal static global::DalteRia.Application Native_Application_CreateFromRes(global::DalteRia.LanguageCode eLanguage, global::DalteRia.Application appOld, global::DalteRia.ProgStartingEventHandler delProgStarting)
     {
-        return wb(null, null, null, false, eLanguage, appOld, delProgStarting);
+        return CreateApplicationFromProfile(null, null, null, false, eLanguage, appOld, delProgStarting);
     }
 
     internal static global::DalteRia.Application Native_Application_GetApplicationForDesign(IServiceProvider sp, [MarshalAs(UnmanagedType.U1)] bool bWPF)
@@ -430,7 +430,7 @@ internal partial class Module1
                 }
                 if (flag)
                 {
-                    app = wb(null, sp, resDispForDesign, true, default(global::DalteRia.LanguageCode), null, null);
+                    app = CreateApplicationFromProfile(null, sp, resDispForDesign, true, default(global::DalteRia.LanguageCode), null, null);
                     if (app != null)
                     {
                         if (sp != null || bWPF)
@@ -461,7 +461,7 @@ internal partial class Module1
         global::DalteRia.Application application = Native_Application_GetApplication();
         if (application != null)
         {
-            wa(application);
+            SetThreadApplication(application);
             return application;
         }
         return new global::DalteRia.Application(strSysName, strPrgName, strConnectName, strDataConnectName, strUserName, strPassword, eLanguage, iOpt, iTimeToLive, iWaitTime, out bNew, delProgStarting);
@@ -705,8 +705,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The original procedure runs only when wv lets the message through and a saved child
-    /// procedure exists. If not, 0 is returned. ww sees the result afterward and may change it.
+    /// The original procedure runs only when PreProcessHookedMsg lets the message through and a
+    /// saved child procedure exists. If not, 0 is returned. PostProcessHookedMsg sees the result
+    /// afterward and may change it.
     /// </summary>
     internal static unsafe int SubClassControlL(HWND__ * hWnd, uint iMsg, uint wParam, int lParam)
     {
@@ -715,10 +716,10 @@ internal partial class Module1
         if (dalteRiaField != null)
         {
             global::DalteRia.Internal.DalteRiaFieldHelper dalteRiaFieldHelper = dalteRiaField.m_helper as global::DalteRia.Internal.DalteRiaFieldHelper;
-            if (wv(hWnd, false, iMsg, ref wParam, lParam, ref result) && dalteRiaFieldHelper.m_lChildWndProc != IntPtr.Zero)
+            if (PreProcessHookedMsg(hWnd, false, iMsg, ref wParam, lParam, ref result) && dalteRiaFieldHelper.m_lChildWndProc != IntPtr.Zero)
             {
                 result = CallWindowProcA((void *)dalteRiaFieldHelper.m_lChildWndProc, hWnd, iMsg, wParam, lParam);
-                ww(hWnd, false, iMsg, ref wParam, lParam, ref result);
+                PostProcessHookedMsg(hWnd, false, iMsg, ref wParam, lParam, ref result);
             }
         }
         return result;
@@ -731,7 +732,7 @@ internal partial class Module1
         if (dalteRiaField != null)
         {
             global::DalteRia.Internal.DalteRiaFieldHelper dalteRiaFieldHelper = dalteRiaField.m_helper as global::DalteRia.Internal.DalteRiaFieldHelper;
-            if (wv(hWnd, true, iMsg, ref wParam, lParam, ref result) && dalteRiaFieldHelper.m_lFirstCmbChildWndProc != IntPtr.Zero)
+            if (PreProcessHookedMsg(hWnd, true, iMsg, ref wParam, lParam, ref result) && dalteRiaFieldHelper.m_lFirstCmbChildWndProc != IntPtr.Zero)
             {
                 result = CallWindowProcA((void *)dalteRiaFieldHelper.m_lFirstCmbChildWndProc, hWnd, iMsg, wParam, lParam);
                 // After a character message (258) or a key-down message (256), the combo edit area
@@ -740,7 +741,7 @@ internal partial class Module1
                 {
                     InvalidateRect(hWnd, null, 1);
                 }
-                ww(hWnd, true, iMsg, ref wParam, lParam, ref result);
+                PostProcessHookedMsg(hWnd, true, iMsg, ref wParam, lParam, ref result);
             }
         }
         return result;
@@ -749,9 +750,9 @@ internal partial class Module1
     internal static unsafe int SubClassSecComboL(HWND__ * hWnd, uint iMsg, uint wParam, int lParam)
     {
         int result = 0;
-        // Unlike the other two handlers, wv runs here even when the parent is not a field. No
-        // post-processing with ww follows.
-        if (wv(hWnd, true, iMsg, ref wParam, lParam, ref result))
+        // Unlike the other two handlers, PreProcessHookedMsg runs here even when the parent is not
+        // a field. No post-processing with PostProcessHookedMsg follows.
+        if (PreProcessHookedMsg(hWnd, true, iMsg, ref wParam, lParam, ref result))
         {
             global::DalteRia.DalteRiaField dalteRiaField = Control.FromChildHandle((IntPtr)(void *)GetParent(hWnd)) as global::DalteRia.DalteRiaField;
             if (dalteRiaField != null)

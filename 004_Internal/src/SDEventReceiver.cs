@@ -32,7 +32,7 @@ struct SDEventReceiver
 
     static public void ProcessExitEventHandlerV(Object sender, EventArgs e)
     {
-        Module1.rj = true;
+        Module1.bProcessExited = true;
     }
 
     static public bool BRegistred = false;
