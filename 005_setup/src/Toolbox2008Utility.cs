@@ -98,6 +98,19 @@ namespace setup
             return result;
         }
         /// <summary>
+        /// Closes the Visual Studio instance started here; a failed Quit is ignored.
+        /// </summary>
+        private void Quit(object dte)
+        {
+            try
+            {
+                InvokeMethod(dte, "Quit");
+            }
+            catch (COMException)
+            {
+            }
+        }
+        /// <summary>
         /// Returns the value of a property
         /// </summary>
         /// <param name="obj">Object to work on</param>
@@ -447,14 +460,8 @@ namespace setup
                     if (DTE != null)
                     {
                         // Quit runs even after an error, so the instance this method started does
-                        // not stay alive; a failed Quit is ignored.
-                        try
-                        {
-                            InvokeMethod(DTE, "Quit");
-                        }
-                        catch (COMException)
-                        {
-                        }
+                        // not stay alive.
+                        Quit(DTE);
                     }
                     m_msgFilter.Revoke();
                 }
@@ -526,13 +533,7 @@ namespace setup
                     // Close DTE
                     if (DTE != null)
                     {
-                        try
-                        {
-                            InvokeMethod(DTE, "Quit");
-                        }
-                        catch (COMException)
-                        {
-                        }
+                        Quit(DTE);
                     }
                 }
             }
