@@ -398,7 +398,8 @@ namespace DalteRia.Toolkit
             {
                 // The keys are copied before iterating because a sink may register or unregister
                 // helpers while handling the event.
-                ControlUtilHelperThick[] toArray = new List<ControlUtilHelperThick>(m_dictFieldDefs.Keys).ToArray();
+                ControlUtilHelperThick[] toArray = new ControlUtilHelperThick[m_dictFieldDefs.Count];
+                m_dictFieldDefs.Keys.CopyTo(toArray, 0);
                 foreach (ControlUtilHelperThick controlUtilHelper in toArray)
                 {
                     this.CallSink(controlUtilHelper, eEventType, e);
