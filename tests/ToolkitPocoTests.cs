@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using DalteRia;
 using DalteRia.Remoting;
 using DalteRia.Toolkit;
@@ -127,7 +129,12 @@ namespace DalteRia.Tests
             set.rsORDER.rsORDERLINE[1].fldQTY = null;
             set.rsORDER.rsORDERLINE[1].staLineState = (int)LineState.Modified + WebServicesUtil.LineStateSelected;
             RowsetTree copy = new RowsetTree(m_app.RowsetTreeDefs["ORDERS"]);
-            Assert.Equal(0, ser.LoadRowsetTreeFromObject(copy, null, PocoLoadOption.Append, set));
+            // A culture whose date separator is not a slash writes the same engine format.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal(0, ser.LoadRowsetTreeFromObject(copy, null, PocoLoadOption.Append, set)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal("2024/02/20", copy.RootRowset.Fields["ORDERDATE"].Value);
             Rowset lines = copy.RootRowset.GetChild(0, false, false);
             Assert.Equal(new[] { "3", "", "20" }, new[] { 0, 1, 2 }.Select(i => lines.Fields["QTY"].GetValue(i, false)));
             Assert.Equal(new[] { 0, 2, 0 }, new[] { 0, 1, 2 }.Select(i => (int)lines.ThisLineState(i)));

@@ -1386,10 +1386,10 @@ namespace {0} {{
                             break;
                     }
                     if(typeProp == typeof(System.DateTime)) {
-                        strRowsetAssign = string.Format(m_strRowsetSerializerRowsetAssignValue, "{0}", "{1}", strFormatDate);
+                        strRowsetAssign = string.Format(m_strRowsetSerializerRowsetAssignValue, "{0}", "{1}", strFormatDate + ", System.Globalization.DateTimeFormatInfo.InvariantInfo");
                         strPOCOAssign = string.Format(m_strRowsetSerializePOCOAssignDateTime, "{0}", "{1}", strFormatDateTime);
                     } else {
-                        strRowsetAssign = string.Format(m_strRowsetSerializerRowsetAssignNullableValue, "{0}", "{1}", strFormatDate);
+                        strRowsetAssign = string.Format(m_strRowsetSerializerRowsetAssignNullableValue, "{0}", "{1}", strFormatDate + ", System.Globalization.DateTimeFormatInfo.InvariantInfo");
                         strPOCOAssign = string.Format(m_strRowsetSerializePOCOAssignNullableDateTime, "{0}", "{1}", strFormatDateTime);
                     }
                 } else {
