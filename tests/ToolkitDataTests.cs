@@ -39,6 +39,7 @@ namespace DalteRia.Tests
             Assert.Equal("ORDER.CUSTID", Util.ExtractParamName("CUSTID = :ORDER.CUSTID)", 10));
             Assert.Equal("Order_x0020_Line", Util.XmlNameEncode("Order Line"));
             Assert.Equal(new[] { "ALFKI", "BONAP" }, (string[])Util.DeSerialize(Util.Serialize(new[] { "ALFKI", "BONAP" })));
+            Assert.Equal(new[] { true, false }, new[] { "NAME", "CITY" }.Select(f => Util.IsDirectSearchField(m_app.RowsetDefs["CUSTOMER"].FieldDefs[f])));
 
             RowsetTree tree = ToolkitApp.ReadOrder(m_app, "3");
             Rowset lines = tree.RootRowset.GetChild(0, true, true);

@@ -510,8 +510,8 @@ namespace DalteRia.Toolkit
         public static bool IsDirectSearchField(FieldDef fldDef)
         {
             // A field is a direct search field unless ISNOTDIRSRCHFLD is present with the value
-            // "0".
-            bool bRet = IsSearchField(fldDef) && (fldDef.Attributes["ISNOTDIRSRCHFLD"] == null || fldDef.Attributes["ISNOTDIRSRCHFLD"].Value != "0");
+            // "1".
+            bool bRet = IsSearchField(fldDef) && (fldDef.Attributes["ISNOTDIRSRCHFLD"] == null || fldDef.Attributes["ISNOTDIRSRCHFLD"].Value != "1");
 
             if (!bRet && fldDef != null)
             {
