@@ -28,7 +28,7 @@ namespace DalteRia.Toolkit
             m_node = node;
             if (m_node == null)
                 throw new ApplicationException("The rowset tree " + rowsetTree.RowsetTreeDef.Name + " must have a root node.");
-            m_conn = conn == null ? m_node.Application.DataConnection : conn;
+            m_conn = conn == null ? (m_node.Connection ?? m_node.Application.DataConnection) : conn;
 
             RowsetTree = rowsetTree;
             m_fldDefLastUpdate = null;
