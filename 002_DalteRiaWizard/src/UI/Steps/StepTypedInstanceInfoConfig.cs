@@ -108,15 +108,15 @@ namespace DalteRia.Wizard.UI.Steps
                 ListOfControlToDisable.Add("chkGenTypedInst");
                 if (!m_bForceGenerateTI.Value)
                     ListOfControlToDisable.Add("grpTI");
+            }
 
-                // The POCO flags are considered only when generation is forced; otherwise they add
-                // nothing.
-                if (this.m_bForceGeneratePOCO.HasValue)
-                {
-                    ListOfControlToDisable.Add("chkGenPOCOAdapters");
-                    if (!m_bForceGeneratePOCO.Value)
-                        ListOfControlToDisable.Add("grpPOCO");
-                }
+            // The POCO flags disable the POCO step's controls whether or not typed instance
+            // generation is forced.
+            if (this.m_bForceGeneratePOCO.HasValue)
+            {
+                ListOfControlToDisable.Add("chkGenPOCOAdapters");
+                if (!m_bForceGeneratePOCO.Value)
+                    ListOfControlToDisable.Add("grpPOCO");
             }
 
             // Any value, true or false, adds this entry.
